@@ -60,6 +60,33 @@ namespace ElmeLix
 		[DispId(2)]
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		public virtual extern void CancelDownload();
+
+		public virtual extern event _IRtmpComEvents_RtmpProgressEventHandler RtmpProgress;
+
+		public virtual extern event _IRtmpComEvents_RtmpStartEventHandler RtmpStart;
+
+		public virtual extern event _IRtmpComEvents_RtmpStopEventHandler RtmpStop;
+
+		public virtual extern event _IRtmpComEvents_RtmpErrorEventHandler RtmpError;
+	}
+	[Guid("BA0DB822-05AE-4649-9AA0-9DEDDCED1D1A")]
+	[CoClass(typeof(RtmpComClass))]
+	[ComImport]
+	public interface RtmpCom : IRtmpCom, _IRtmpComEvents_Event
+	{
+	}
+	[ComEventInterface(typeof(_IRtmpComEvents), typeof(_IRtmpComEvents_EventProvider))]
+	[TypeLibType(TypeLibTypeFlags.FHidden)]
+	[ComVisible(false)]
+	public interface _IRtmpComEvents_Event
+	{
+		event _IRtmpComEvents_RtmpProgressEventHandler RtmpProgress;
+
+		event _IRtmpComEvents_RtmpStartEventHandler RtmpStart;
+
+		event _IRtmpComEvents_RtmpStopEventHandler RtmpStop;
+
+		event _IRtmpComEvents_RtmpErrorEventHandler RtmpError;
 	}
 	[ComVisible(false)]
 	public delegate void _IRtmpComEvents_RtmpProgressEventHandler(int lCurrentProgress);

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 
 using HDX4MediaConverter2;
 
-using iCon.Properties;
 
 
 namespace iCon

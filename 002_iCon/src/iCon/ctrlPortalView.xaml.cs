@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Ralbevel.HDX4MediaAPI2;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 

@@ -15,8 +15,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Xml;
-using HDX4MediaPlayer2Lib;
-using HDX4MediaConverter2Lib;
 using HDX4VideoSites.VideoSites2;
 
 namespace iCon

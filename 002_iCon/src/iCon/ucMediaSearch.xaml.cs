@@ -12,7 +12,6 @@ using System.Net;
 using System.Windows.Threading;
 using Microsoft.Win32;
 
-using wndMessageBox;
 using System.Reflection;
 using System.Xml;
 using System.Web;

@@ -9,8 +9,6 @@ using System.Windows.Shapes;
 using System.IO;
 using System.Media;
 using System.Windows.Media.Imaging;
-using Ralbevel.HDX4MediaAPI2;
-using Ralbevel.HDX4ThemisAPI2;
 
 namespace iCon
 {
