@@ -74,6 +74,23 @@ namespace Ralbevel.Common
         }
 
 
+        /// <summary>
+        /// The Version/@Value of install.xml, or null (Window1 hands it on as sAPPINSTALL_VERSION).
+        /// </summary>
+        public string InstallerVersion
+        {
+            get { return installerVersion; }
+        }
+
+        /// <summary>
+        /// "Software\&lt;company&gt;\&lt;title&gt;" under HKCU (Window1's g_sAppRegKey).
+        /// </summary>
+        public string RegistryPath
+        {
+            get { return registryPath; }
+        }
+
+
         #region Folders
 
         public string GetUserProgramDataFolder(string subfolder = null, bool create = false)
