@@ -517,6 +517,7 @@ namespace iCon
             {
                 this.bDownloading = false;
                 listViewDownload.IsEnabled = true;
+                mainWindow.g_bDownloadVideo = false;
                 XmlNode node1 = root.SelectSingleNode("/iCon/Messages/@TXT_INVALID_PATH");
                 wndMessage mWindow = new wndMessage(node1.Value);
                 mWindow.ShowDialog();
@@ -596,6 +597,72 @@ namespace iCon
             DownloadIndex++;
 
             DownloadVideo();
+        }
+
+        /// <summary>
+        /// Starts the next checked row from DownloadIndex on. When no checked row is left, or Stop
+        /// moved the index past the end, the tab returns to the state it had before the start.
+        /// </summary>
+        private void DownloadVideo()
+        {
+            ObservableCollection<DownloadData.FlashVideo> pList = listViewDownload.ItemsSource as ObservableCollection<DownloadData.FlashVideo>;
+            while (DownloadIndex < pList.Count && pList[DownloadIndex].IsSelected == false)
+            {
+                DownloadIndex++;
+            }
+
+            if (DownloadIndex >= pList.Count)
+            {
+                this.bDownloading = false;
+                listViewDownload.IsEnabled = true;
+                mainWindow.g_bDownloadVideo = false;
+                btnStartDownload.Visibility = Visibility.Visible;
+                btnStopDownload.Visibility = Visibility.Hidden;
+                VideoDownloadClient = null;
+                rtmpLib = null;
+                // After a Stop the file of the cancelled row is incomplete; the flag is cleared so
+                // the next run records progress again.
+                if (bDownloadCanceled == true)
+                {
+                    File.Delete(sCurDownloadPath);
+                    bDownloadCanceled = false;
+                }
+                return;
+            }
+
+            DownloadData.FlashVideo pCurItem = pList[DownloadIndex];
+
+            string sCurPath = AppDomain.CurrentDomain.BaseDirectory;
+            sCurPath += "iCon.xml";
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.Load(sCurPath);
+            XmlElement root = doc.DocumentElement;
+            XmlNode node1 = root.SelectSingleNode("/iCon/Download/@TXT_DL_LOADING");
+            pCurItem.Status = node1.Value;
+            pCurItem.IsDownloading = true;
+
+            sCurDownloadPath = TextboxTargetPath.Text + pCurItem.FileName + pCurItem.FileExt;
+
+            if (pCurItem.FileLink.StartsWith("rtmp"))
+            {
+                // IRtmpCom offers only StartDownload and CancelDownload: neither the link nor
+                // sCurDownloadPath can be handed to the component.
+                rtmpLib = new ElmeLix.RtmpCom();
+                rtmpLib.RtmpStart += new ElmeLix._IRtmpComEvents_RtmpStartEventHandler(rtmpLib_RtmpStart);
+                rtmpLib.RtmpError += new ElmeLix._IRtmpComEvents_RtmpErrorEventHandler(rtmpLib_RtmpError);
+                rtmpLib.RtmpProgress += delegate(int lCurrentProgress) { pCurItem.ProgressValue = lCurrentProgress; };
+                rtmpLib.RtmpStop += delegate { DownloadFileCompletedCallback(null, null); };
+                rtmpLib.StartDownload();
+            }
+            else
+            {
+                // http, https and ftp links; the row's cookies are those of the page the parser read.
+                VideoDownloadClient = new CookieAwareWebClient(pCurItem.Cookie);
+                VideoDownloadClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(DownloadProgressCallback);
+                VideoDownloadClient.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadFileCompletedCallback);
+                VideoDownloadClient.DownloadFileAsync(new Uri(pCurItem.FileLink), sCurDownloadPath);
+            }
         }
 
         private void rtmpLib_RtmpError(int lErrorCode)
