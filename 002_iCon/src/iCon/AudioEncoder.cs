@@ -145,14 +145,12 @@ namespace iCon
                 track_number = track_number.Remove(track_number.LastIndexOf("."));
                 int cdtrackindex = System.Convert.ToInt32(track_number, 10);
                 // Track names count from 1 and the job index counts from 0, so "Track07" becomes
-                // index 6. This job receives cutstop, not the capped stopframe.
-                oJob.CreateAudioCDJob(filepath, inputfile, cdtrackindex - 1, startframe, cutstop);
+                // index 6.
+                oJob.CreateAudioCDJob(filepath, inputfile, cdtrackindex - 1, startframe, stopframe);
             }
             else
             {
-                // The raw cutstop is passed here too, so the m4r cap computed above does not reach
-                // file jobs.
-                oJob.CreateFileJob(filepath, inputfile, startframe, cutstop);
+                oJob.CreateFileJob(filepath, inputfile, startframe, stopframe);
             }
 
             // This registers stream 0 for every file and CD job, without taking any argument into

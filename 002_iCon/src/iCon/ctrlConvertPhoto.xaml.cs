@@ -272,7 +272,7 @@ namespace iCon
                 RegistryKey ourKey;
                 ourKey = Registry.CurrentUser.OpenSubKey(sRegKey);
                 // A missing value makes the unboxing cast throw. The catch then writes defaults
-                // for every setting, with Resolution 4 and BlackBorder as the active mode.
+                // for every setting, with Resolution 4 and CutBorder as the active mode.
                 comboFormat.SelectedIndex = (int)ourKey.GetValue("Format");
                 TextboxConvertPath.Text = (String)ourKey.GetValue("Path");
                 iSetComboResolution = (int)ourKey.GetValue("Resolution");
@@ -292,8 +292,8 @@ namespace iCon
                 ourKey.SetValue("Format", comboFormat.SelectedIndex, RegistryValueKind.DWord);
                 ourKey.SetValue("Path", TextboxConvertPath.Text);
                 ourKey.SetValue("Resolution", 4, RegistryValueKind.DWord);
-                ourKey.SetValue("BlackBorder", 1, RegistryValueKind.DWord);
-                ourKey.SetValue("CutBorder", 0, RegistryValueKind.DWord);
+                ourKey.SetValue("BlackBorder", 0, RegistryValueKind.DWord);
+                ourKey.SetValue("CutBorder", 1, RegistryValueKind.DWord);
                 ourKey.SetValue("StretchBorder", 0, RegistryValueKind.DWord);
                 ourKey.SetValue("UseOptimize", iSetComboOptimize, RegistryValueKind.DWord);
                 ourKey.SetValue("OptimizeValue", iSetOptimizeValue, RegistryValueKind.DWord);
