@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Microsoft.Win32;
+using Ralbevel.Common;
+using Xunit;
+
+namespace iCon.Tests
+{
+    public class AppHelperTests
+    {
+        [Fact]
+        public void MultiStringKeepsOneCopyAndDataFolderIsCreated()
+        {
+            Assembly asm = typeof(AppHelper).Assembly;
+            string sCompany = ((AssemblyCompanyAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyCompanyAttribute))).Company;
+            string sTitle = ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyTitleAttribute))).Title;
+            string sKey = "Software\\" + sCompany + "\\" + sTitle;
+            string sSection = "iConTests" + Guid.NewGuid().ToString("N");
+            // AppHelper opens its key once, on first use, so the key must exist before that.
+            Registry.CurrentUser.CreateSubKey(sKey).Close();
+            AppHelper helper = GetInstance();
+            string sFolder = null;
+            try
+            {
+                helper.AddRegistyMultiString(sSection, "Recent", "b");
+                helper.AddRegistyMultiString(sSection, "Recent", "a");
+                helper.AddRegistyMultiString(sSection, "Recent", "b");
+                Assert.Equal(2, helper.GetRegistyMultiString(sSection, "Recent").Length);
+                Assert.True(helper.ExistsInRegistyMultiString(sSection, "Recent", "a"));
+                Assert.True(helper.ExistsInRegistyMultiString(sSection, "Recent", "b"));
+                Assert.False(helper.ExistsInRegistyMultiString(sSection, "Recent", "c"));
+
+                sFolder = helper.GetUserProgramDataFolder(sSection, true);
+                string sAppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                Assert.Equal(Path.Combine(Path.Combine(Path.Combine(sAppData, sCompany), sTitle), sSection), sFolder);
+                Assert.True(Directory.Exists(sFolder));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(sKey + "\\" + sSection, false);
+                if (sFolder != null && Directory.Exists(sFolder)) Directory.Delete(sFolder);
+            }
+        }
+
+        // Kept apart so that AppHelper's type initializer cannot run before the key exists.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static AppHelper GetInstance()
+        {
+            return AppHelper.Instance;
+        }
+    }
+}
