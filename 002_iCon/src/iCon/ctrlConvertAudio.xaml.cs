@@ -58,16 +58,7 @@ namespace iCon
         /// </summary>
         public void InitControl()
         {
-            // formats, one per profile file beside the exe
-            string[] aProfiles = Directory.GetFiles(System.AppDomain.CurrentDomain.BaseDirectory + @"Profiles\Audio\", "*.xml");
-            Array.Sort(aProfiles);
-            foreach (string sProfileFile in aProfiles)
-            {
-                ComboBoxItem cbi = new ComboBoxItem();
-                cbi.Content = System.IO.Path.GetFileNameWithoutExtension(sProfileFile);
-                cbi.Tag = sProfileFile;
-                comboFormat.Items.Add(cbi);
-            }
+            FillFormats(comboFormat, @"Profiles\Audio\");
             // Runs comboFormat_SelectionChanged, which shows the profile's details.
             comboFormat.SelectedIndex = 0;
 
@@ -82,6 +73,23 @@ namespace iCon
 
             audioEncoder = new AudioEncoder();
             btnConvert.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// One entry per profile file of a folder beside the exe, its text the format's name and
+        /// its Tag the file's path. The video tab uses it too.
+        /// </summary>
+        public static void FillFormats(ComboBox comboFormat, string sProfileFolder)
+        {
+            string[] aProfiles = Directory.GetFiles(System.AppDomain.CurrentDomain.BaseDirectory + sProfileFolder, "*.xml");
+            Array.Sort(aProfiles);
+            foreach (string sProfileFile in aProfiles)
+            {
+                ComboBoxItem cbi = new ComboBoxItem();
+                cbi.Content = System.IO.Path.GetFileNameWithoutExtension(sProfileFile);
+                cbi.Tag = sProfileFile;
+                comboFormat.Items.Add(cbi);
+            }
         }
 
         private void comboFormat_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -45,15 +45,7 @@ namespace iCon
         public void InitControl()
         {
             // One entry per video profile beside the exe, its text the file name ("MP4").
-            string[] aProfiles = Directory.GetFiles(System.AppDomain.CurrentDomain.BaseDirectory + @"Profiles\Video", "*.xml");
-            Array.Sort(aProfiles);
-            foreach (string sProfilePath in aProfiles)
-            {
-                ComboBoxItem item = new ComboBoxItem();
-                item.Content = System.IO.Path.GetFileNameWithoutExtension(sProfilePath);
-                item.Tag = sProfilePath;
-                comboFormat.Items.Add(item);
-            }
+            ctrlConvertAudio.FillFormats(comboFormat, @"Profiles\Video\");
             comboFormat.SelectedIndex = 0;
 
             // Output names are appended to the folder directly, so it ends in a backslash.
