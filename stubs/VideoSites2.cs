@@ -146,7 +146,7 @@ namespace HDX4VideoSites.VideoSites2
                     using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                         sPage = reader.ReadToEnd();
                     Match title = Regex.Match(sPage, @"<title[^>]*>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                    item.Title = title.Success ? title.Groups[1].Value.Trim() : "";
+                    item.Title = title.Success ? Regex.Replace(HttpUtility.HtmlDecode(title.Groups[1].Value), @"\s+", " ").Trim() : "";
                     foreach (Match tag in Regex.Matches(sPage, @"<(video|source)\b[^>]*>", RegexOptions.IgnoreCase))
                     {
                         string sSrc = GetAttribute(tag.Value, "src");

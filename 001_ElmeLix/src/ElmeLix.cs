@@ -61,12 +61,16 @@ namespace ElmeLix
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		public virtual extern void CancelDownload();
 
+		[method: MethodImpl(MethodImplOptions.InternalCall)]
 		public virtual extern event _IRtmpComEvents_RtmpProgressEventHandler RtmpProgress;
 
+		[method: MethodImpl(MethodImplOptions.InternalCall)]
 		public virtual extern event _IRtmpComEvents_RtmpStartEventHandler RtmpStart;
 
+		[method: MethodImpl(MethodImplOptions.InternalCall)]
 		public virtual extern event _IRtmpComEvents_RtmpStopEventHandler RtmpStop;
 
+		[method: MethodImpl(MethodImplOptions.InternalCall)]
 		public virtual extern event _IRtmpComEvents_RtmpErrorEventHandler RtmpError;
 	}
 	[Guid("BA0DB822-05AE-4649-9AA0-9DEDDCED1D1A")]

@@ -29,8 +29,7 @@ namespace iCon.Tests
 
                 wrapper.SaveSystemSound(sFile);
                 RegistryWrapper loaded = new RegistryWrapper();
-                loaded.LoadSystemSound(sFile);
-                loaded.SetSystemSound();
+                loaded.RestoreSystemSound(sFile);
                 Assert.Equal(new[] { "/sounds/0.wav", "/sounds/1.wav" }, ReadSounds(sEvents));
             }
             finally

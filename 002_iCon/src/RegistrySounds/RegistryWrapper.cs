@@ -118,6 +118,9 @@ namespace RegistrySounds
         }
 
         public void RestoreSystemSound(String savePath)
-        { }
+        {
+            LoadSystemSound(savePath);
+            SetSystemSound();
+        }
     }
 }

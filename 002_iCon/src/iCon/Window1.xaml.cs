@@ -44,6 +44,7 @@ namespace iCon
         private bool bInitDownload = false;
         private bool bInitMediaSearch = false;
         private bool bInitConvertPhoto = false;
+        private bool bInitSettings = false;
 
         public Window1()
         {
@@ -97,6 +98,7 @@ namespace iCon
             }
             catch (Exception ex)
             {
+                ucConvertPhoto.IsEnabled = false;
                 new EMExceptionReporter(ex);
             }
 
@@ -112,6 +114,16 @@ namespace iCon
             try
             {
                 ucConvertVideo.InitControl();
+            }
+            catch (Exception ex)
+            {
+                new EMExceptionReporter(ex);
+            }
+
+            try
+            {
+                ucSettings.InitControl();
+                bInitSettings = true;
             }
             catch (Exception ex)
             {
@@ -143,6 +155,7 @@ namespace iCon
             if (bInitDownload) ucDownload.CloseControl();
             if (bInitMediaSearch) ucMediaSearch.CloseControl();
             if (bInitConvertPhoto) ucConvertPhoto.CloseControl();
+            if (bInitSettings) ucSettings.CloseControl();
 
             // start the downloaded update
             if (g_sUpdateInstaller != null)
@@ -188,11 +201,6 @@ namespace iCon
         private void btnTabSearch_Click(object sender, RoutedEventArgs e)
         {
             MakeVisible(ucMediaSearch);
-        }
-
-        private void btnTabPortal_Click(object sender, RoutedEventArgs e)
-        {
-            MakeVisible(ucPortalView);
         }
 
         private void btnTabSettings_Click(object sender, RoutedEventArgs e)

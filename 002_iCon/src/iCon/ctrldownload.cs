@@ -16,6 +16,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Xml;
 using HDX4VideoSites.VideoSites2;
+using Ralbevel.Util.ExceptionReporter;
 
 namespace iCon
 {
@@ -648,12 +649,23 @@ namespace iCon
             {
                 // IRtmpCom offers only StartDownload and CancelDownload: neither the link nor
                 // sCurDownloadPath can be handed to the component.
-                rtmpLib = new ElmeLix.RtmpCom();
-                rtmpLib.RtmpStart += new ElmeLix._IRtmpComEvents_RtmpStartEventHandler(rtmpLib_RtmpStart);
-                rtmpLib.RtmpError += new ElmeLix._IRtmpComEvents_RtmpErrorEventHandler(rtmpLib_RtmpError);
-                rtmpLib.RtmpProgress += delegate(int lCurrentProgress) { pCurItem.ProgressValue = lCurrentProgress; };
-                rtmpLib.RtmpStop += delegate { DownloadFileCompletedCallback(null, null); };
-                rtmpLib.StartDownload();
+                try
+                {
+                    rtmpLib = new ElmeLix.RtmpCom();
+                    rtmpLib.RtmpStart += new ElmeLix._IRtmpComEvents_RtmpStartEventHandler(rtmpLib_RtmpStart);
+                    rtmpLib.RtmpError += new ElmeLix._IRtmpComEvents_RtmpErrorEventHandler(rtmpLib_RtmpError);
+                    rtmpLib.RtmpProgress += delegate(int lCurrentProgress) { pCurItem.ProgressValue = lCurrentProgress; };
+                    rtmpLib.RtmpStop += delegate { DownloadFileCompletedCallback(null, null); };
+                    rtmpLib.StartDownload();
+                }
+                catch (Exception ex)
+                {
+                    // Creating the component throws a COMException where it is not registered.
+                    new EMExceptionReporter(ex);
+                    DownloadIndex++;
+                    DownloadVideo();
+                    return;
+                }
             }
             else
             {
