@@ -30,7 +30,7 @@ namespace iCon
             string sSubKey = mainWindow.g_sAppRegKey + @"\Settings";
             // Any failure in this block, such as a missing key (null key) or a missing value,
             // drops into the catch, which writes the current login and auto-start choice as new
-            // defaults.
+            // defaults through CloseControl.
             try
             {
                 Microsoft.Win32.RegistryKey key = (Microsoft.Win32.RegistryKey)Microsoft.Win32.Registry.CurrentUser.OpenSubKey(sSubKey);
@@ -45,17 +45,7 @@ namespace iCon
             }
             catch
             {
-                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(sSubKey);
-                key.SetValue("NicoEmail", txtBox_NicoEmailAddress.Text);
-                key.SetValue("NicoPassword", Encryption.EncryptString(pwd_NicoPassword.Password, sPassPhrase));
-                if (checkBoxStartDownload.IsChecked == true)
-                {
-                    key.SetValue("StartDownload", "1");
-                }
-                else
-                {
-                    key.SetValue("StartDownload", "0");
-                }
+                CloseControl();
             }
         }
 
