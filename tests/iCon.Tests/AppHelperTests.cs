@@ -10,6 +10,13 @@ namespace iCon.Tests
 {
     public class AppHelperTests
     {
+        static AppHelperTests()
+        {
+            // AppHelper opens its key once, on first use, so the key must exist before that. It is
+            // made once here: Mono drops every open handle of a key when one of them is closed.
+            Registry.CurrentUser.CreateSubKey(GetKey()).Close();
+        }
+
         [Fact]
         public void MultiStringKeepsOneCopyAndDataFolderIsCreated()
         {
@@ -18,8 +25,6 @@ namespace iCon.Tests
             string sTitle = ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyTitleAttribute))).Title;
             string sKey = "Software\\" + sCompany + "\\" + sTitle;
             string sSection = "iConTests" + Guid.NewGuid().ToString("N");
-            // AppHelper opens its key once, on first use, so the key must exist before that.
-            Registry.CurrentUser.CreateSubKey(sKey).Close();
             AppHelper helper = GetInstance();
             string sFolder = null;
             try
@@ -42,6 +47,35 @@ namespace iCon.Tests
                 Registry.CurrentUser.DeleteSubKeyTree(sKey + "\\" + sSection, false);
                 if (sFolder != null && Directory.Exists(sFolder)) Directory.Delete(sFolder);
             }
+        }
+
+        [Fact]
+        public void StringAndIntSettingsAreCreatedUnderTheirSection()
+        {
+            string sKey = GetKey();
+            string sSection = "iConTests" + Guid.NewGuid().ToString("N");
+            AppHelper helper = GetInstance();
+            try
+            {
+                Assert.Equal(7, helper.GetRegistyInt(sSection, "Count", 7));
+                helper.SetRegistyInt(sSection, "Count", 3);
+                helper.SetRegistyString(sSection, "Name", "nico");
+                Assert.Equal(3, helper.GetRegistyInt(sSection, "Count", 7));
+                Assert.Equal("nico", helper.GetRegistyString(sSection, "Name"));
+                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(sKey + "\\" + sSection))
+                    Assert.Equal("nico", rk.GetValue("Name"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(sKey + "\\" + sSection, false);
+            }
+        }
+
+        static string GetKey()
+        {
+            Assembly asm = typeof(AppHelper).Assembly;
+            return "Software\\" + ((AssemblyCompanyAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyCompanyAttribute))).Company
+                + "\\" + ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyTitleAttribute))).Title;
         }
 
         // Kept apart so that AppHelper's type initializer cannot run before the key exists.

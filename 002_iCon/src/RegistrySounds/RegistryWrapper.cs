@@ -31,6 +31,7 @@ namespace RegistrySounds
         {
             RegistryKey rk = Registry.CurrentUser.OpenSubKey(hivePrefix);
             String[] soundNames = rk.GetSubKeyNames();
+            rk.Close();
 
             // Clearing keeps exactly one table, which SetSystemSound and MuteSystemSound read as
             // Tables[0].
@@ -46,12 +47,13 @@ namespace RegistrySounds
                 {
                     // An event without a .current key throws here and is skipped. An unset default
                     // value is stored as null.
-                    soundtable.Rows.Add(
-                        new Object[] { 
-                            entry, 
-                            (String)Registry.CurrentUser.OpenSubKey(getRegKeyPath(entry)).GetValue("")
-                        }
-                    );
+                    using (RegistryKey rkSound = Registry.CurrentUser.OpenSubKey(getRegKeyPath(entry)))
+                        soundtable.Rows.Add(
+                            new Object[] { 
+                                entry, 
+                                (String)rkSound.GetValue("")
+                            }
+                        );
                 }
                 catch
                 {
@@ -84,9 +86,9 @@ namespace RegistrySounds
 
                     String soundname = r[0].ToString();
                     String soundpath = r[1].ToString();
-                    RegistryKey rk = Registry.CurrentUser.OpenSubKey(getRegKeyPath(soundname), true);
                     // A row whose key is missing or cannot be opened for writing is skipped.
-                    rk.SetValue("", soundpath, RegistryValueKind.String);
+                    using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(getRegKeyPath(soundname), true))
+                        rk.SetValue("", soundpath, RegistryValueKind.String);
                 }
                 catch
                 {
@@ -106,10 +108,10 @@ namespace RegistrySounds
 
                     String soundname = r[0].ToString();
                     String soundpath = r[1].ToString();
-                    RegistryKey rk = Registry.CurrentUser.OpenSubKey(getRegKeyPath(soundname), true);
                     // An empty default value means the event plays no sound. The table keeps the
                     // original paths for SetSystemSound.
-                    rk.SetValue("", "",RegistryValueKind.String);
+                    using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(getRegKeyPath(soundname), true))
+                        rk.SetValue("", "",RegistryValueKind.String);
                 }
                 catch
                 {

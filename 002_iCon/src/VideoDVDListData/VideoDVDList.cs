@@ -67,7 +67,7 @@ namespace VideoDVDListData
 
         public override string ToString()
         {
-            return filename.ToString();
+            return filename ?? String.Empty;
         }
 
         #region Public Properties

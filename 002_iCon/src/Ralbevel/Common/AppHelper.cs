@@ -154,27 +154,22 @@ namespace Ralbevel.Common
 
         private void SetRegistyValue(string section, string key, RegistryValueKind registryValueKind, object value)
         {
+            // A failure (no root key, access denied) reaches the caller, so a value that was not
+            // written is never taken as saved.
+            var keySection = section == null ? currentUserRegistryKey : currentUserRegistryKey.CreateSubKey(section);
             try
             {
-                var keySection = section == null ? currentUserRegistryKey : currentUserRegistryKey.CreateSubKey(section);
-                try
-                {
-                    keySection.SetValue(key, value, registryValueKind);
-                }
-                finally
-                {
-                    if (keySection != null && keySection != currentUserRegistryKey) keySection.Close();
-                }
+                keySection.SetValue(key, value, registryValueKind);
             }
-            catch (Exception)
-            { }
+            finally
+            {
+                if (keySection != null && keySection != currentUserRegistryKey) keySection.Close();
+            }
         }
 
 
-        public string[] GetRegistyMultiString(string section, string key, string defaultValue = null)
+        public string[] GetRegistyMultiString(string section, string key, string[] defaultValue = null)
         {
-            // The default is a string, not a string[], so this cast turns it into null. Callers
-            // only ever see null or the stored array.
             return GetRegistyValue(section, key, RegistryValueKind.MultiString, defaultValue) as string[];
         }
 
@@ -220,36 +215,17 @@ namespace Ralbevel.Common
 
         public void SetRegistyString(string section, string key, string value)
         {
-            var keySection = currentUserRegistryKey;
-            // These helpers ignore section and use only the root key. GetValueKind throws for a
-            // value that does not exist yet, so they work only on values that were already created
-            // with the matching kind.
-            RegistryValueKind type = keySection.GetValueKind(key);
-            if (type == RegistryValueKind.String)
-            {
-                keySection.SetValue(key, value, RegistryValueKind.String);
-            }
+            SetRegistyValue(section, key, RegistryValueKind.String, value);
         }
 
         public int GetRegistyInt(string section, string key, int defaultValue = 0)
         {
-            var keySection = currentUserRegistryKey;
-            RegistryValueKind type = keySection.GetValueKind(key);
-            if (type == RegistryValueKind.DWord)
-            {
-                return (int)keySection.GetValue(key, defaultValue);
-            }
-            return defaultValue;
+            return (int)GetRegistyValue(section, key, RegistryValueKind.DWord, defaultValue);
         }
 
         public void SetRegistyInt(string section, string key, int value)
         {
-            var keySection = currentUserRegistryKey;
-            RegistryValueKind type = keySection.GetValueKind(key);
-            if (type == RegistryValueKind.DWord)
-            {
-                keySection.SetValue(key, value, RegistryValueKind.DWord);
-            }
+            SetRegistyValue(section, key, RegistryValueKind.DWord, value);
         }
 
         #endregion
