@@ -16,6 +16,9 @@ namespace iCon
 
         public string sCurrentInputFile;
         public int iCurrentConvertIndex = 0;
+        // Output files of the jobs queued since the last run, which are not on disk yet; names
+        // compare as Windows file names do, without regard to case.
+        private System.Collections.Generic.HashSet<string> oQueuedFiles = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
 
         #region COM Interop
@@ -106,14 +109,15 @@ namespace iCon
             System.IO.FileInfo outputfile = new System.IO.FileInfo(filepath);
             int n = 0;
             // Existing files are never overwritten. The loop tries "song 1.mp3", "song 2.mp3" and
-            // so on until a name is free. The check and the later write are separate steps, so a
-            // file created in between is not detected.
-            while (outputfile.Exists)
+            // so on until a name is free, also skipping names of jobs already queued. The check and
+            // the later write are separate steps, so a file created in between is not detected.
+            while (outputfile.Exists || oQueuedFiles.Contains(filepath))
             {
                 n++;
                 filepath = outputpath + filename + " " + n + "." + fileextension;
                 outputfile = new System.IO.FileInfo(filepath);
             }
+            oQueuedFiles.Add(filepath);
 
             HDX4MediaConverter2.CHDX4MediaConverterJobImpl oJob = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
             oJob.SetProfile(profilestring);
@@ -169,12 +173,13 @@ namespace iCon
             string filepath = outputpath + filename + "." + fileextension;
             System.IO.FileInfo outputfile = new System.IO.FileInfo(filepath);
             int n = 0;
-            while (outputfile.Exists)
+            while (outputfile.Exists || oQueuedFiles.Contains(filepath))
             {
                 n++;
                 filepath = outputpath + filename + " " + n + "." + fileextension;
                 outputfile = new System.IO.FileInfo(filepath);
             }
+            oQueuedFiles.Add(filepath);
 
             HDX4MediaConverter2.CHDX4MediaConverterJobImpl oJob = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
             oJob.SetProfile(profilestring);
@@ -212,8 +217,9 @@ namespace iCon
             // over.
             bAbortConvert = false;
             bErrorConvert = false;
+            oQueuedFiles.Clear();
             try { oAudioEncoder.EncRun(); }
-            catch { }
+            catch { bErrorConvert = true; }
         }
         public void Abort()
         {
@@ -225,6 +231,7 @@ namespace iCon
 
         public void OnAudioEncoderError(int hrCode, string strDescription)
         {
+            bErrorConvert = true;
         }
         public void OnAudioEncoderStart()
         {

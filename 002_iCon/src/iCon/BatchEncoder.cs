@@ -90,6 +90,9 @@ namespace iCon
         public bool bErrorConvert = false;
         public string sCurrentInputFile;
         public int iCurrentConvertIndex;
+        // Output files of the jobs queued since the last run, which are not on disk yet; names
+        // compare as Windows file names do, without regard to case.
+        private System.Collections.Generic.HashSet<string> oQueuedFiles = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public BatchEncoder()
         {
@@ -107,15 +110,16 @@ namespace iCon
             System.IO.FileInfo file = new System.IO.FileInfo(outputfile); 
             // Tries the plain name first, then appends " 1", " 2" and so on until no file of that
             // name exists; for "clip" and "mp4" the candidates are "clip.mp4", "clip 1.mp4", "clip
-            // 2.mp4". Only files already on disk count, so two jobs queued for the same name
-            // before either is written get the same output file.
+            // 2.mp4". Files already on disk and the outputs of jobs queued before this one count,
+            // so two jobs queued for the same name get different output files.
             int counter = 0;
-            while (file.Exists)
+            while (file.Exists || oQueuedFiles.Contains(outputfile))
             {
                 counter++;
                 outputfile = outputpath + filename + " " + counter + "." + fileextension;
                 file = new System.IO.FileInfo(outputfile); 		
             }
+            oQueuedFiles.Add(outputfile);
 
             HDX4MediaConverter2.CHDX4MediaConverterJobImpl oJob = new CHDX4MediaConverterJobImplClass();
             oJob.SetProfile(profilestring);
@@ -158,12 +162,13 @@ namespace iCon
             string outputfile = outputpath + filename + "." + fileextension;
             System.IO.FileInfo file = new System.IO.FileInfo(outputfile); 
             int counter = 0;
-            while (file.Exists)
+            while (file.Exists || oQueuedFiles.Contains(outputfile))
             {
                 counter++;
                 outputfile = outputpath +filename + " " + counter + "." + fileextension;
                 file = new System.IO.FileInfo(outputfile); 		
             }
+            oQueuedFiles.Add(outputfile);
 
             HDX4MediaConverter2.CHDX4MediaConverterJobImpl oJob = new CHDX4MediaConverterJobImplClass();
             oJob.SetProfile(profilestring);
@@ -204,12 +209,14 @@ namespace iCon
             // batch does not carry into this one.
             bAbortConvert = false;
             bErrorConvert = false;
+            oQueuedFiles.Clear();
 
             try
             {
                 oBatchEncoder.EncRun();
             }
             catch {
+                bErrorConvert = true;
             }
 
 
@@ -231,6 +238,7 @@ namespace iCon
        
         public void OnBatchEncoderError(int hrCode, string strDescription)
         {
+            bErrorConvert = true;
         }
 
         public void OnBatchEncoderStart()
