@@ -64,6 +64,7 @@ namespace iCon
                     orggr.DrawImage(orgImage, new Rectangle(0, 0, m_nWidth, m_nHeight));
                 }
                 orgBitmap.Save(m_sTargetPath, m_format);
+                orgBitmap.Dispose();
             }
             else
             {
@@ -100,6 +101,7 @@ namespace iCon
                         }
                     }
                     bmp.Save(m_sTargetPath, m_format);
+                    bmp.Dispose();
                 }
                 else if (fImageAspect / fTargetAspect < 1)
                 {
@@ -126,6 +128,7 @@ namespace iCon
                         }
                     }
                     bmp.Save(m_sTargetPath, m_format);
+                    bmp.Dispose();
                 }
                 else
                 {
@@ -137,8 +140,10 @@ namespace iCon
                         gr.DrawImage(orgImage, new Rectangle(0, 0, m_nWidth, m_nHeight));
                     }
                     bmp.Save(m_sTargetPath, m_format);
+                    bmp.Dispose();
                 }
             }
+            orgImage.Dispose();
         }
 
         /// <summary>
@@ -205,7 +210,7 @@ namespace iCon
                     DispatcherPriority.Normal, new RunWorkerCompletedEventHandler(bgPicConverter_RunWorkerCompleted), sender, e);
                 return;
             }
-            m_convertDialog.OnConvertStop();
+            m_convertDialog.OnConvertStop(e.Error == null);
         }
 
         private void bgPicConverter_DoWork(object sender, DoWorkEventArgs e)

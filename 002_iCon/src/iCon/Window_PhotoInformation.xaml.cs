@@ -37,6 +37,7 @@ namespace iCon
                 // The Uri constructor needs FileLink to be an absolute path or URI.
                 BitmapImage bi = new BitmapImage(new Uri(pitem.FileLink));
                 System.Drawing.Image temp = System.Drawing.Image.FromFile(pitem.FileLink);
+                temp.Dispose();
 
                 this.imgCover.Source = bi;
             }
@@ -78,6 +79,7 @@ namespace iCon
             // "C:\Photos". A path with no backslash makes LastIndexOf return -1, and Remove then
             // throws.
             Process proc = System.Diagnostics.Process.Start("explorer", this.txtSourcePath.Text.Remove(this.txtSourcePath.Text.LastIndexOf("\\")));
+            if (proc != null) { proc.Dispose(); }
         }
     }
 }

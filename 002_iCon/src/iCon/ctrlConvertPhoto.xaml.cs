@@ -282,6 +282,7 @@ namespace iCon
                 iSetComboOptimize = (int)ourKey.GetValue("UseOptimize");
                 iSetOptimizeValue = (int)ourKey.GetValue("OptimizeValue");
                 iSetAutoColor = (int)ourKey.GetValue("AutoColor");
+                ourKey.Close();
             }
             catch
             {
@@ -298,6 +299,7 @@ namespace iCon
                 ourKey.SetValue("UseOptimize", iSetComboOptimize, RegistryValueKind.DWord);
                 ourKey.SetValue("OptimizeValue", iSetOptimizeValue, RegistryValueKind.DWord);
                 ourKey.SetValue("AutoColor", iSetAutoColor, RegistryValueKind.DWord);
+                ourKey.Close();
             }
             // LastPath
             try
@@ -308,6 +310,7 @@ namespace iCon
                 // back to their own start folder.
                 sLastFilesDir = (string)ourKey.GetValue("LastPhotoFilePath");
                 sLastFolderDir = (string)ourKey.GetValue("LastPhotoFolderPath");
+                ourKey.Close();
             }
             catch
             {
@@ -315,6 +318,7 @@ namespace iCon
                 ourKey = Registry.CurrentUser.CreateSubKey(sRegKey);
                 if (sLastFilesDir != null) { ourKey.SetValue("LastPhotoFilePath", sLastFilesDir); }
                 if (sLastFolderDir != null) { ourKey.SetValue("LastPhotoFolderPath", sLastFolderDir); }
+                ourKey.Close();
             }
         }
 
@@ -336,6 +340,7 @@ namespace iCon
             ourKey.SetValue("UseOptimize", iSetComboOptimize, RegistryValueKind.DWord);
             ourKey.SetValue("OptimizeValue", iSetOptimizeValue, RegistryValueKind.DWord);
             ourKey.SetValue("AutoColor", iSetAutoColor, RegistryValueKind.DWord);
+            ourKey.Close();
         }
 
         private void ReadExifData(PropertyItem[] items, PhotoFileListData.PhotoFileListItem photoItem)
@@ -382,6 +387,9 @@ namespace iCon
         {
             // get name of file
             string strFileNameTemp = sInputFile.Remove(0, sInputFile.LastIndexOf("\\") + 1);
+            // A file without an extension is skipped, as the folder and drop paths do; the callers
+            // leave out a null item.
+            if (strFileNameTemp.LastIndexOf(".") < 0) { return null; }
             string strFileName = strFileNameTemp.Remove(strFileNameTemp.LastIndexOf("."));
             string strFileFormat = sInputFile.Remove(0, sInputFile.LastIndexOf(".") + 1);
 
@@ -405,10 +413,12 @@ namespace iCon
             {
                 try
                 {
-                    System.Drawing.Image tempImage = System.Drawing.Image.FromFile(photoItem.FileLink);
-                    photoItem.FileResolution = tempImage.Width.ToString() + " x " + tempImage.Height.ToString();
-                    ReadExifData(tempImage.PropertyItems, photoItem);
-                    photoItem.ExifLoaded = true;
+                    using (System.Drawing.Image tempImage = System.Drawing.Image.FromFile(photoItem.FileLink))
+                    {
+                        photoItem.FileResolution = tempImage.Width.ToString() + " x " + tempImage.Height.ToString();
+                        ReadExifData(tempImage.PropertyItems, photoItem);
+                        photoItem.ExifLoaded = true;
+                    }
                 }
                 catch { }
             }
@@ -686,10 +696,12 @@ namespace iCon
             {
                 try
                 {
-                    System.Drawing.Image tempImage = System.Drawing.Image.FromFile(photoItem.FileLink);
-                    photoItem.FileResolution = tempImage.Width.ToString() + " x " + tempImage.Height.ToString();
-                    ReadExifData(tempImage.PropertyItems, photoItem);
-                    photoItem.ExifLoaded = true;
+                    using (System.Drawing.Image tempImage = System.Drawing.Image.FromFile(photoItem.FileLink))
+                    {
+                        photoItem.FileResolution = tempImage.Width.ToString() + " x " + tempImage.Height.ToString();
+                        ReadExifData(tempImage.PropertyItems, photoItem);
+                        photoItem.ExifLoaded = true;
+                    }
                 }
                 catch { }
             }
@@ -1251,10 +1263,11 @@ namespace iCon
             }
         }
 
-        public void OnConvertStop()
+        public void OnConvertStop(bool bSaved)
         {
-            // A file whose conversion finishes after cancel is neither enhanced nor recorded.
-            if (bConvertCanceled == false)
+            // A file whose save failed, or whose conversion finishes after cancel, is neither
+            // enhanced nor recorded.
+            if (bConvertCanceled == false && bSaved)
             {
                 // optimize
                 if (this.iSetComboOptimize == 0)
