@@ -27,14 +27,16 @@ namespace iCon
         }
 
         /// <summary>
-        /// Replaces the browser on each call. The first call disposes a null browser, and that
-        /// exception is swallowed. A null URL leaves the control with no usable browser.
+        /// Replaces the browser and its host on each call. The first call disposes a null browser,
+        /// and that exception is swallowed. A null URL leaves the control with no usable browser.
         /// </summary>
         public void SetURL(string sURL)
         {
             try
             {
                 browser.Dispose();
+                webGrid.Children.Remove(host);
+                host.Dispose();
             }
             catch
             {
@@ -57,8 +59,7 @@ namespace iCon
             host = new WindowsFormsHost();
             host.Child = browser;
 
-            // The host of any earlier browser is never removed from webGrid, so each call adds
-            // another child.
+            // The host of any earlier browser was removed above, so webGrid holds only this one.
             webGrid.Children.Add(host);
         }
 

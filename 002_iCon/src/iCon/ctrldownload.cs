@@ -130,6 +130,7 @@ namespace iCon
                 {
                     CheckBoxBestQuality.IsChecked = false;
                 }
+                key.Close();
             }
             catch
             {
@@ -143,6 +144,7 @@ namespace iCon
                 {
                     key.SetValue("HQ", "1");
                 }
+                key.Close();
             }
 
             WorkerLinkParser = new BackgroundWorker();
@@ -168,6 +170,7 @@ namespace iCon
             {
                 key.SetValue("HQ", "1");
             }
+            key.Close();
         }
 
         private void btnTargetPath_Click(object sender, RoutedEventArgs e)

@@ -31,9 +31,9 @@ namespace iCon
         /// </summary>
         private BackgroundWorker WorkerSiteParser = new BackgroundWorker();
         /// <summary>
-        /// Set by a left-button release that bubbles up from an item and cleared by the preview of
-        /// the same release, so a double click only plays when the release came from a list item
-        /// and was not swallowed by the scroll area.
+        /// Set by a left-button release that bubbles up to the list, even one an item marked as
+        /// handled, and cleared by the preview of the same release, so a double click only plays
+        /// after a release inside the list.
         /// </summary>
         private bool bItemClick = false;
 
@@ -128,7 +128,7 @@ namespace iCon
 
             // AddHandler is used instead of a XAML event so that the bubbling MouseLeftButtonUp is
             // seen even when the ListBox items mark it as handled.
-            this.SearchResultList.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(listItem_MouseDown));
+            this.SearchResultList.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(listItem_MouseDown), true);
             // The preview runs before the bubbling handler above, so bItemClick ends up true only
             // when the bubbling event also reaches the list.
             this.SearchResultList.AddHandler(PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler(listScroll_MouseDown));
@@ -216,6 +216,7 @@ namespace iCon
 
                 int mt = (int)pKey.GetValue("mt");
                 this.CheckboxMT.IsChecked = IntToBool(mt);
+                pKey.Close();
             }
             catch
             {
@@ -241,6 +242,7 @@ namespace iCon
                 pKey.SetValue("myspace", BoolToInt((bool)this.CheckboxMySpace.IsChecked), RegistryValueKind.DWord);
                 pKey.SetValue("nico", BoolToInt((bool)this.CheckboxNico.IsChecked), RegistryValueKind.DWord);
                 pKey.SetValue("mt", BoolToInt((bool)this.CheckboxMT.IsChecked), RegistryValueKind.DWord);
+                pKey.Close();
             }
         }
 
@@ -271,6 +273,7 @@ namespace iCon
             pKey.SetValue("myspace", BoolToInt((bool)this.CheckboxMySpace.IsChecked), RegistryValueKind.DWord);
             pKey.SetValue("nico", BoolToInt((bool)this.CheckboxNico.IsChecked), RegistryValueKind.DWord);
             pKey.SetValue("mt", BoolToInt((bool)this.CheckboxMT.IsChecked), RegistryValueKind.DWord);
+            pKey.Close();
         }
 
         /// <summary>
