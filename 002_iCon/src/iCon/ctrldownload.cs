@@ -240,12 +240,12 @@ namespace iCon
 
             if (inputurl.Contains("nicovideo.jp"))
             {
-                // Copies the settings panel's login into the parser registered as "NicoVideo"
-                // before parsing, so that site's parser gets the current credentials.
+                // Copies the settings panel's login into this control's parser registered as
+                // "NicoVideo" before parsing, so that site's parser gets the current credentials.
                 if (mainWindow.ucSettings.txtBox_NicoEmailAddress.Text != null && mainWindow.ucSettings.pwd_NicoPassword.Password != null)
                 {
-                    mainWindow.vsites2Core.ParserInstanceManager["NicoVideo"].UserCredentials.Mail = mainWindow.ucSettings.txtBox_NicoEmailAddress.Text;
-                    mainWindow.vsites2Core.ParserInstanceManager["NicoVideo"].UserCredentials.Password = mainWindow.ucSettings.pwd_NicoPassword.Password;
+                    vsites2CoreDownload.ParserInstanceManager["NicoVideo"].UserCredentials.Mail = mainWindow.ucSettings.txtBox_NicoEmailAddress.Text;
+                    vsites2CoreDownload.ParserInstanceManager["NicoVideo"].UserCredentials.Password = mainWindow.ucSettings.pwd_NicoPassword.Password;
                 }
             }
 

@@ -31,9 +31,9 @@ namespace iCon
         /// </summary>
         private BackgroundWorker WorkerSiteParser = new BackgroundWorker();
         /// <summary>
-        /// Set by a left-button release that bubbles up to the list, even one an item marked as
+        /// Set by a left-button release that bubbles up from an item, even one the item marked as
         /// handled, and cleared by the preview of the same release, so a double click only plays
-        /// after a release inside the list.
+        /// when the release came from a list item and not from the scroll area.
         /// </summary>
         private bool bItemClick = false;
 
@@ -130,7 +130,7 @@ namespace iCon
             // seen even when the ListBox items mark it as handled.
             this.SearchResultList.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(listItem_MouseDown), true);
             // The preview runs before the bubbling handler above, so bItemClick ends up true only
-            // when the bubbling event also reaches the list.
+            // when the bubbling handler finds the release on a list item.
             this.SearchResultList.AddHandler(PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler(listScroll_MouseDown));
         }
 
@@ -1186,7 +1186,7 @@ namespace iCon
 
         private void listItem_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.bItemClick = true;
+            this.bItemClick = ItemsControl.ContainerFromElement(SearchResultList, e.OriginalSource as DependencyObject) != null;
         }
 
         private void listScroll_MouseDown(object sender, MouseButtonEventArgs e)
