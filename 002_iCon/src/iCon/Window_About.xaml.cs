@@ -81,6 +81,7 @@ namespace iCon
             catch
             {
             }
+            webPage.Dispose();
         }
 
     }

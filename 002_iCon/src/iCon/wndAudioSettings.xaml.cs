@@ -121,31 +121,35 @@ namespace iCon
                 comboBitrate.IsEnabled = false;
             }
             // Items 0–2 are the mono bitrates and 3–5 the stereo ones (Stereo is channel index 1).
-            // The bitrate list must hold at least six ComboBoxItems.
-            if (comboChannels.SelectedIndex == 1)
+            // The bitrate list must hold at least six ComboBoxItems; a profile without a list has
+            // only the "-" item and no stored choice to show.
+            if (sBitrateRange != null)
             {
-                ((ComboBoxItem)comboBitrate.Items[0]).Visibility = System.Windows.Visibility.Collapsed;
-                ((ComboBoxItem)comboBitrate.Items[1]).Visibility = System.Windows.Visibility.Collapsed;
-                ((ComboBoxItem)comboBitrate.Items[2]).Visibility = System.Windows.Visibility.Collapsed;
-                ((ComboBoxItem)comboBitrate.Items[3]).Visibility = System.Windows.Visibility.Visible;
-                ((ComboBoxItem)comboBitrate.Items[4]).Visibility = System.Windows.Visibility.Visible;
-                ((ComboBoxItem)comboBitrate.Items[5]).Visibility = System.Windows.Visibility.Visible;
-                comboBitrate.SelectedIndex = 4;
+                if (comboChannels.SelectedIndex == 1)
+                {
+                    ((ComboBoxItem)comboBitrate.Items[0]).Visibility = System.Windows.Visibility.Collapsed;
+                    ((ComboBoxItem)comboBitrate.Items[1]).Visibility = System.Windows.Visibility.Collapsed;
+                    ((ComboBoxItem)comboBitrate.Items[2]).Visibility = System.Windows.Visibility.Collapsed;
+                    ((ComboBoxItem)comboBitrate.Items[3]).Visibility = System.Windows.Visibility.Visible;
+                    ((ComboBoxItem)comboBitrate.Items[4]).Visibility = System.Windows.Visibility.Visible;
+                    ((ComboBoxItem)comboBitrate.Items[5]).Visibility = System.Windows.Visibility.Visible;
+                    comboBitrate.SelectedIndex = 4;
+                }
+                else
+                {
+                    ((ComboBoxItem)comboBitrate.Items[0]).Visibility = System.Windows.Visibility.Visible;
+                    ((ComboBoxItem)comboBitrate.Items[1]).Visibility = System.Windows.Visibility.Visible;
+                    ((ComboBoxItem)comboBitrate.Items[2]).Visibility = System.Windows.Visibility.Visible;
+                    ((ComboBoxItem)comboBitrate.Items[3]).Visibility = System.Windows.Visibility.Collapsed;
+                    ((ComboBoxItem)comboBitrate.Items[4]).Visibility = System.Windows.Visibility.Collapsed;
+                    ((ComboBoxItem)comboBitrate.Items[5]).Visibility = System.Windows.Visibility.Collapsed;
+                    comboBitrate.SelectedIndex = 1;
+                }
+                string sBitrate = node.SelectSingleNode("vBitrate/@lUserChoice").Value;
+                int nBitrate = System.Convert.ToInt32(sBitrate, 10);
+                // The stored lUserChoice replaces the default index chosen just above.
+                comboBitrate.SelectedIndex = nBitrate;
             }
-            else
-            {
-                ((ComboBoxItem)comboBitrate.Items[0]).Visibility = System.Windows.Visibility.Visible;
-                ((ComboBoxItem)comboBitrate.Items[1]).Visibility = System.Windows.Visibility.Visible;
-                ((ComboBoxItem)comboBitrate.Items[2]).Visibility = System.Windows.Visibility.Visible;
-                ((ComboBoxItem)comboBitrate.Items[3]).Visibility = System.Windows.Visibility.Collapsed;
-                ((ComboBoxItem)comboBitrate.Items[4]).Visibility = System.Windows.Visibility.Collapsed;
-                ((ComboBoxItem)comboBitrate.Items[5]).Visibility = System.Windows.Visibility.Collapsed;
-                comboBitrate.SelectedIndex = 1;
-            }
-            string sBitrate = node.SelectSingleNode("vBitrate/@lUserChoice").Value;
-            int nBitrate = System.Convert.ToInt32(sBitrate, 10);
-            // The stored lUserChoice replaces the default index chosen just above.
-            comboBitrate.SelectedIndex = nBitrate;
 
                 comboSamplerate.Items.Clear();
                 node = root.SelectSingleNode("m_CmFile/m_CmAudio/vEncoders");

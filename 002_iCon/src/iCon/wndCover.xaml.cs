@@ -15,6 +15,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 
 using System.Windows.Forms;
+using System.Xml;
 
 namespace iCon
 {
@@ -220,6 +221,16 @@ namespace iCon
         {
             searchAnimation.Visibility = Visibility.Hidden;
 
+            // A failed search (no connection, server error) shows the text of a search without
+            // results; coverList is still empty then.
+            if (e.Error != null)
+            {
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.Load(AppDomain.CurrentDomain.BaseDirectory + "iCon.xml");
+                new wndMessage(xmlDoc.DocumentElement.SelectSingleNode("/iCon/Search/@TXT_NORESULTS").Value).ShowDialog();
+                return;
+            }
+
             // At most nine results are shown. With 15 links, the first 9 appear and the rest are
             // dropped.
             int i = 0;
@@ -316,12 +327,20 @@ namespace iCon
                     // "k3x9q2ab.d4f.jpg".
                     localCoverFileLink = mainWindow.g_sCoverPath + System.IO.Path.GetRandomFileName() + ".jpg";
 
-                    // A failed download is swallowed. The path stays set and is still handed to
-                    // the resize below.
                     webClient.DownloadFile(item.FileLink, localCoverFileLink);
                 }
                 catch
                 {
+                    // A failed download sets no cover: the link is reported and the dialog stays
+                    // open for another result.
+                    XmlDocument xmlDoc = new XmlDocument();
+                    xmlDoc.Load(AppDomain.CurrentDomain.BaseDirectory + "iCon.xml");
+                    new wndMessage(xmlDoc.DocumentElement.SelectSingleNode("/iCon/Messages/@TXT_INVALID_LINK").Value).ShowDialog();
+                    return;
+                }
+                finally
+                {
+                    webClient.Dispose();
                 }
             }
             else

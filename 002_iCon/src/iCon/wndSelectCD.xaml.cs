@@ -48,7 +48,11 @@ namespace iCon
 
         private void listboxCDEntries_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            // A double-click accepts the dialog without checking that an entry is selected.
+            // A double-click on empty space with no entry selected accepts nothing.
+            if (listboxCDEntries.SelectedItem == null)
+            {
+                return;
+            }
             this.DialogResult = true;
         }
     }

@@ -87,6 +87,8 @@ namespace iCon
 						sOldCoverPath = oItem.CoverLink;
 						if (oItem.CoverLink != null && oItem.CoverLink.Length > 0)
 						{
+							// Shown again after a reload that brought a cover.
+							imageBorderOverview.Visibility = Visibility.Visible;
 							// A cover link that is not a valid absolute URI or cannot be loaded
 							// leaves the cover images empty, with no message to the user.
 							try
@@ -149,6 +151,8 @@ namespace iCon
 						sOldCoverPath = oItem.CoverLink;
 						if (oItem.CoverLink != null && oItem.CoverLink.Length > 0)
 						{
+							// Shown again after a reload that brought a cover.
+							imageBorderOverview.Visibility = Visibility.Visible;
 							try
 							{
 								imgCover.Source = new BitmapImage(new Uri(oItem.CoverLink));

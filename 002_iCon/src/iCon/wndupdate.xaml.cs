@@ -32,6 +32,17 @@ namespace iCon
             sTempUpdatePath = System.IO.Path.GetTempPath() + "App" + sUpdaterDeleverableName + "Update.exe";
             m_sUpdateUrl = sUpdateUrl;
 
+            // Closing the window other than by a finished download cancels a running download, so
+            // its completion takes the cancel path and leaves the closed window alone.
+            Closing += delegate
+            {
+                if (DialogResult != true && downloadClient != null)
+                {
+                    bCanceled = true;
+                    downloadClient.CancelAsync();
+                }
+            };
+
             btnOK.Visibility = Visibility.Collapsed;
             btnDownload.Visibility = Visibility.Collapsed;
             btnCancel.Visibility = Visibility.Collapsed;
@@ -134,7 +145,8 @@ namespace iCon
         {
             btnDownload.IsEnabled = true;
 
-            if (bCanceled)
+            // A failed download hands on no installer, as a canceled one.
+            if (bCanceled || e.Error != null)
             {
                 mainWindow.g_sUpdateInstaller = null;
 
