@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Microsoft.Win32;
 using Ralbevel.Common;
 using Xunit;
@@ -10,13 +9,6 @@ namespace iCon.Tests
 {
     public class AppHelperTests
     {
-        static AppHelperTests()
-        {
-            // AppHelper opens its key once, on first use, so the key must exist before that. It is
-            // made once here: Mono drops every open handle of a key when one of them is closed.
-            Registry.CurrentUser.CreateSubKey(GetKey()).Close();
-        }
-
         [Fact]
         public void MultiStringKeepsOneCopyAndDataFolderIsCreated()
         {
@@ -25,7 +17,7 @@ namespace iCon.Tests
             string sTitle = ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyTitleAttribute))).Title;
             string sKey = "Software\\" + sCompany + "\\" + sTitle;
             string sSection = "iConTests" + Guid.NewGuid().ToString("N");
-            AppHelper helper = GetInstance();
+            AppHelper helper = AppHelper.Instance;
             string sFolder = null;
             try
             {
@@ -54,7 +46,7 @@ namespace iCon.Tests
         {
             string sKey = GetKey();
             string sSection = "iConTests" + Guid.NewGuid().ToString("N");
-            AppHelper helper = GetInstance();
+            AppHelper helper = AppHelper.Instance;
             try
             {
                 Assert.Equal(7, helper.GetRegistyInt(sSection, "Count", 7));
@@ -76,13 +68,6 @@ namespace iCon.Tests
             Assembly asm = typeof(AppHelper).Assembly;
             return "Software\\" + ((AssemblyCompanyAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyCompanyAttribute))).Company
                 + "\\" + ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyTitleAttribute))).Title;
-        }
-
-        // Kept apart so that AppHelper's type initializer cannot run before the key exists.
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        static AppHelper GetInstance()
-        {
-            return AppHelper.Instance;
         }
     }
 }

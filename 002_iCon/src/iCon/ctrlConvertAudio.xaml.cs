@@ -320,7 +320,7 @@ namespace iCon
                 {
                     return;
                 }
-                // A double-click accepts the dialog even without a selection.
+                // The dialog is accepted only with an entry selected.
                 result = dlgSelectCD.listboxCDEntries.SelectedItem as Freedb2.QueryResult;
                 if (result == null)
                 {

@@ -60,9 +60,8 @@ namespace Ralbevel.Common
             // When the Company or Title attribute is missing, the null is formatted as empty,
             // which gives a path such as "Software\\\\X".
             registryPath = string.Format("Software\\{0}\\{1}", company, title);
-            // OpenSubKey returns null when the key does not exist. The Set and Get methods below
-            // then fail on currentUserRegistryKey.
-            currentUserRegistryKey = Registry.CurrentUser.OpenSubKey(registryPath, writable: true);
+            // Created on the first start, so the Set and Get methods below have a key to use.
+            currentUserRegistryKey = Registry.CurrentUser.CreateSubKey(registryPath);
         }
 
         /// <summary>
