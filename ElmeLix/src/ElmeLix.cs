@@ -114,13 +114,13 @@ namespace ElmeLix
 
 		public int m_dwCookie;
 
-		public void RtmpProgress(int a)
+		public void RtmpProgress(int lCurrentProgress)
 		{
 			// Only one of the four delegates is set per sink, so the other three event methods do
 			// nothing on this sink.
 			if (m_RtmpProgressDelegate != null)
 			{
-				m_RtmpProgressDelegate(a);
+				m_RtmpProgressDelegate(lCurrentProgress);
 			}
 		}
 
@@ -140,11 +140,11 @@ namespace ElmeLix
 			}
 		}
 
-		public void RtmpError(int a)
+		public void RtmpError(int lErrorCode)
 		{
 			if (m_RtmpErrorDelegate != null)
 			{
-				m_RtmpErrorDelegate(a);
+				m_RtmpErrorDelegate(lErrorCode);
 			}
 		}
 
