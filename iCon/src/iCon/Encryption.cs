@@ -51,7 +51,7 @@ namespace iCon
                         0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
             byte[] decryptedData = Encryption.DecryptString(cipherBytes,
                 pdb.GetBytes(32), pdb.GetBytes(16));
-            return System.Text.Encoding.Unicode.GetString(decryptedData); ;
+            return System.Text.Encoding.Unicode.GetString(decryptedData);
         }
     }
 }
