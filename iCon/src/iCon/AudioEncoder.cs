@@ -8,7 +8,7 @@ namespace iCon
 {
     public partial class AudioEncoder
     {
-        private ctrlConvertAudio mainWindow;
+        private ctrlConvertAudio convertTab;
         private HDX4MediaConverter2.CHDX4MediaConverterImpl oAudioEncoder;
 
         public bool bAbortConvert = false;
@@ -100,7 +100,7 @@ namespace iCon
 
         public void AddAudioFile(ctrlConvertAudio ctrl, string inputfile, string filename, string outputpath, string fileextension, string profilestring, string metatitle, string metaartist, string metaalbum, string metacomment, double cutstart, double cutstop)
         {
-            this.mainWindow = ctrl;
+            this.convertTab = ctrl;
 
             // The output path is built by plain concatenation, so outputpath must already end with
             // a directory separator. For example, "C:\Out\" + "song" + "." + "mp3" gives
@@ -168,7 +168,7 @@ namespace iCon
 
         public void AddAudioDVD(ctrlConvertAudio ctrl, string inputpath, int title, string outputpath, double start, double stop, int langIndex, int subpicIndex, string filename, string fileextension, string profilestring, double cutstart, double cutstop)
         {
-            this.mainWindow = ctrl;
+            this.convertTab = ctrl;
 
             string filepath = outputpath + filename + "." + fileextension;
             System.IO.FileInfo outputfile = new System.IO.FileInfo(filepath);

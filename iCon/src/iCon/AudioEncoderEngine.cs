@@ -30,12 +30,12 @@ namespace iCon
         /// </summary>
         public void OnAudioEncoderProgress(int percent)
         {
-            if (!mainWindow.CheckAccess())
+            if (!convertTab.CheckAccess())
             {
-                mainWindow.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncProgressEventHandler(OnAudioEncoderProgress), percent);
+                convertTab.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncProgressEventHandler(OnAudioEncoderProgress), percent);
                 return;
             }
-            mainWindow.OnConvertProgress(percent);
+            convertTab.OnConvertProgress(percent);
         }
 
         /// <summary>
@@ -44,14 +44,14 @@ namespace iCon
         /// </summary>
         public void OnAudioEncoderStop()
         {
-            if (!mainWindow.CheckAccess())
+            if (!convertTab.CheckAccess())
             {
-                mainWindow.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncStopEventHandler(OnAudioEncoderStop));
+                convertTab.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncStopEventHandler(OnAudioEncoderStop));
                 return;
             }
             iCurrentConvertIndex++;
-            sCurrentInputFile = mainWindow.GetConvertInputFile(iCurrentConvertIndex);
-            mainWindow.OnConvertStop();
+            sCurrentInputFile = convertTab.GetConvertInputFile(iCurrentConvertIndex);
+            convertTab.OnConvertStop();
         }
     }
 }

@@ -15,7 +15,7 @@ namespace iCon
         /// <summary>
         /// Set by each Add call; the last caller that queued a job wins.
         /// </summary>
-        private ctrlConvertVideo mainWindow;
+        private ctrlConvertVideo convertTab;
 
         private CHDX4MediaConverterImpl oBatchEncoder;
 
@@ -102,7 +102,7 @@ namespace iCon
         public void AddVideoFile(ctrlConvertVideo ctrl, string inputfile, string filename, string outputpath, string fileextension,  string profilestring, 
             double cutstart, double cutstop)
         {
-            this.mainWindow = ctrl;		
+            this.convertTab = ctrl;		
 
             // Plain concatenation with no separator added, so outputpath must already end with a
             // directory separator.
@@ -155,7 +155,7 @@ namespace iCon
         public void AddVideoDVD(ctrlConvertVideo ctrl, string inputpath, int title, string outputpath, double start, double stop, 
             int langIndex, int subpicIndex, string filename, string fileextension,  string profilestring, double cutstart, double cutstop)
         {
-            this.mainWindow = ctrl;		
+            this.convertTab = ctrl;		
 
             // Same free-name search as for video files, with the same separator precondition on
             // outputpath.

@@ -30,22 +30,22 @@ namespace iCon
         /// </summary>
         public void OnBatchEncoderProgress(int percent)
         {
-            if (!mainWindow.CheckAccess())
+            if (!convertTab.CheckAccess())
             {
-                mainWindow.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncProgressEventHandler(OnBatchEncoderProgress), percent);
+                convertTab.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncProgressEventHandler(OnBatchEncoderProgress), percent);
                 return;
             }
-            mainWindow.OnConvertProgress(percent);
+            convertTab.OnConvertProgress(percent);
         }
 
         public void OnBatchEncoderStop()
         {
-            if (!mainWindow.CheckAccess())
+            if (!convertTab.CheckAccess())
             {
-                mainWindow.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncStopEventHandler(OnBatchEncoderStop));
+                convertTab.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EncStopEventHandler(OnBatchEncoderStop));
                 return;
             }
-            mainWindow.OnConvertStop();
+            convertTab.OnConvertStop();
         }
     }
 }
