@@ -138,8 +138,7 @@ namespace iCon
             }
 
             System.IO.FileInfo fi = new System.IO.FileInfo(inputfile);
-            var ext = fi.Extension;
-            if (ext.Contains("cda"))
+            if (fi.Extension.Contains("cda"))
             {
                 string track_number = inputfile;
                 // This expects a CD track name such as "Track07.cda". Everything up to the last
