@@ -33,7 +33,7 @@ namespace iCon
             // defaults through CloseControl.
             try
             {
-                Microsoft.Win32.RegistryKey key = (Microsoft.Win32.RegistryKey)Microsoft.Win32.Registry.CurrentUser.OpenSubKey(sSubKey);
+                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(sSubKey);
                 txtBox_NicoEmailAddress.Text = (string)key.GetValue("NicoEmail");
                 pwd_NicoPassword.Password = Encryption.DecryptString((string)key.GetValue("NicoPassword"), sPassPhrase);
                 // StartDownload is stored as the string "0" or "1"; only "1" checks it, so any

@@ -122,7 +122,7 @@ namespace iCon
             // defaults.
             try
             {
-                Microsoft.Win32.RegistryKey key = (Microsoft.Win32.RegistryKey)Microsoft.Win32.Registry.CurrentUser.OpenSubKey(sSubKey);
+                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(sSubKey);
                 TextboxTargetPath.Text = (string)key.GetValue("Path");
                 // HQ is stored as the string "0" or "1"; only "0" unchecks best quality, so any
                 // other value keeps the XAML default of checked.
