@@ -53,7 +53,7 @@ namespace iCon
             browser.ScriptErrorsSuppressed = true;
             // Pop-up windows are blocked so all browsing stays inside the embedded control.
             browser.NewWindow += new System.ComponentModel.CancelEventHandler(browser_NewWindow);
-            browser.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(b_DocumentCompleted);
+            browser.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(browser_DocumentCompleted);
             browser.Navigate(sURL);
 
             host = new WindowsFormsHost();
@@ -72,7 +72,7 @@ namespace iCon
         /// Fires once per frame as well as for the page, so the current URL is the top page's URL
         /// as the last completed document reports it.
         /// </summary>
-        void b_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
+        void browser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
             sCurUrl = browser.Url.AbsoluteUri;
 
