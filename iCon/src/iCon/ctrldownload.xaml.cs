@@ -771,8 +771,7 @@ namespace iCon
                 return;
             }
 
-            string path = TextboxTargetPath.Text;
-            Process.Start(path);
+            Process.Start(TextboxTargetPath.Text);
         }
 
         /// <summary>
@@ -896,8 +895,7 @@ namespace iCon
 
                 (listViewDownload.ItemsSource as ObservableCollection<DownloadData.FlashVideo>).Remove(pCurReadyItem);
 
-                var view = CollectionViewSource.GetDefaultView(listViewDownload.ItemsSource);
-                view.Refresh();
+                CollectionViewSource.GetDefaultView(listViewDownload.ItemsSource).Refresh();
             }
             // Moves the selection to the top row so keyboard deletes can continue; on an empty
             // list this gives no selection.
@@ -1054,8 +1052,7 @@ namespace iCon
         private void Sort(string sortBy, ListSortDirection direction)
         {
             listViewDownload.Items.SortDescriptions.Clear();
-            SortDescription sd = new SortDescription(sortBy, direction);
-            listViewDownload.Items.SortDescriptions.Add(sd);
+            listViewDownload.Items.SortDescriptions.Add(new SortDescription(sortBy, direction));
             listViewDownload.Items.Refresh();
         }
 
