@@ -47,7 +47,7 @@ namespace iCon
             // The main window must be a Window1. Otherwise mainWindow is null and the checks below
             // throw.
             mainWindow = System.Windows.Application.Current.MainWindow as Window1;
-            this.Owner = (Window)mainWindow;
+            this.Owner = mainWindow;
 
             freedb = new CFreedb();
 
@@ -195,7 +195,7 @@ namespace iCon
 
             // Read from the box so that user edits count. It is set before RunWorkerAsync because
             // DoWork reads this field on the worker thread.
-            sCurSearchString = txtSearchString.Text as string;
+            sCurSearchString = txtSearchString.Text;
             // Empty text still clears the previous results, because the clear happens first.
             if (sCurSearchString == null || sCurSearchString.Length <= 0)
             {

@@ -22,7 +22,7 @@ namespace iCon
             this.InitializeComponent();
 
             mainWindow = System.Windows.Application.Current.MainWindow as Window1;
-            this.Owner = (Window)mainWindow;
+            this.Owner = mainWindow;
 
             foreach (Freedb2.QueryResult i in qrc)
             {
