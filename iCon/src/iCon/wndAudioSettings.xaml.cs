@@ -55,14 +55,12 @@ namespace iCon
 
         private void SyncAudioProfile(string profilepath)
         {
-            string sProfilePath = null;
-            sProfilePath = profilepath;
-            if (sProfilePath == null)
+            if (profilepath == null)
                 return;
 
 
             XmlDocument doc = new XmlDocument();
-            doc.Load(sProfilePath);
+            doc.Load(profilepath);
 
             XmlElement root = doc.DocumentElement;
             XmlNode node = null;
@@ -179,7 +177,6 @@ namespace iCon
         private void SaveAudioProfile()
         {
             XmlDocument doc = new XmlDocument();
-            string sProfilePath = this.sProfilePath;
             doc.Load(sProfilePath);
             XmlElement root = doc.DocumentElement;
 
