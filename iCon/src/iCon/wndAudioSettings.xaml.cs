@@ -154,19 +154,19 @@ namespace iCon
                 node = node.FirstChild;
                 // The element name must match the profile exactly; SaveAudioProfile uses the same
                 // name.
-                string sSamplerate = node.SelectSingleNode("vSampletrate/@vlValues").Value;
+                string sSamplerateRange = node.SelectSingleNode("vSampletrate/@vlValues").Value;
                 MatchCollection n;
-                n = Regex.Matches(sSamplerate, @"(\w)([^;]*)");
+                n = Regex.Matches(sSamplerateRange, @"(\w)([^;]*)");
                 comboSamplerate.Items.Clear();
                 for (int i = 0; i < n.Count; i++)
                 {
-                    string sBitrate2 = n[i].Value;
-                    comboSamplerate.Items.Add(sBitrate2);
+                    string sSamplerateItem = n[i].Value;
+                    comboSamplerate.Items.Add(sSamplerateItem);
                 }
                 comboSamplerate.SelectedIndex = n.Count - 1;
-                string sSamplerate2 = node.SelectSingleNode("vSampletrate/@lUserChoice").Value;
-                int nSamplerate2 = System.Convert.ToInt32(sSamplerate2, 10);
-                comboSamplerate.SelectedIndex = nSamplerate2;
+                string sSamplerate = node.SelectSingleNode("vSampletrate/@lUserChoice").Value;
+                int nSamplerate = System.Convert.ToInt32(sSamplerate, 10);
+                comboSamplerate.SelectedIndex = nSamplerate;
          }
 
         /// <summary>
