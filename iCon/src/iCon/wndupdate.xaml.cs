@@ -27,8 +27,8 @@ namespace iCon
             mainWindow = (Application.Current.MainWindow as Window1);
             Owner = mainWindow;
 
-            var t = System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyDescriptionAttribute)) as System.Reflection.AssemblyDescriptionAttribute;
-            string sUpdaterDeleverableName = t.Description;
+            var asm_description_attr = System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyDescriptionAttribute)) as System.Reflection.AssemblyDescriptionAttribute;
+            string sUpdaterDeleverableName = asm_description_attr.Description;
             sTempUpdatePath = System.IO.Path.GetTempPath() + "App" + sUpdaterDeleverableName + "Update.exe";
             m_sUpdateUrl = sUpdateUrl;
 
