@@ -36,8 +36,7 @@ namespace iCon
             {
                 // The Uri constructor needs FileLink to be an absolute path or URI.
                 BitmapImage bi = new BitmapImage(new Uri(pitem.FileLink));
-                System.Drawing.Image temp = System.Drawing.Image.FromFile(pitem.FileLink);
-                temp.Dispose();
+                System.Drawing.Image.FromFile(pitem.FileLink).Dispose();
 
                 this.imgCover.Source = bi;
             }
