@@ -72,7 +72,6 @@ namespace iCon
                     {
                         return;
                     }
-                    int iSelectedCount = mainWindow.ucConvertAudio.listViewAudioFiles.SelectedItems.Count;
                     // Only the first selected item supplies the search metadata, but the chosen
                     // cover later goes to all selected items.
                     int iFIndex = mainWindow.ucConvertAudio.listViewAudioFiles.Items.IndexOf(mainWindow.ucConvertAudio.listViewAudioFiles.SelectedItems[0]);
@@ -89,7 +88,6 @@ namespace iCon
                     {
                         return;
                     }
-                    int iSelectedCount = mainWindow.ucConvertAudio.listViewAudioCD.SelectedItems.Count;
                     int iFIndex = mainWindow.ucConvertAudio.listViewAudioCD.Items.IndexOf(mainWindow.ucConvertAudio.listViewAudioCD.SelectedItems[0]);
 
                     AudioFileListData.AudioFileListItem item = mainWindow.ucConvertAudio.listViewAudioCD.Items[iFIndex] as AudioFileListData.AudioFileListItem;
@@ -104,7 +102,6 @@ namespace iCon
                     {
                         return;
                     }
-                    int iSelectedCount = mainWindow.ucConvertAudio.listViewAudioDVD.SelectedItems.Count;
                     int iFIndex = mainWindow.ucConvertAudio.listViewAudioDVD.Items.IndexOf(mainWindow.ucConvertAudio.listViewAudioDVD.SelectedItems[0]);
 
                     // The audio DVD list holds VideoDVDListItem entries, unlike the other audio
@@ -124,7 +121,6 @@ namespace iCon
                     {
                         return;
                     }
-                    int iSelectedCount = mainWindow.ucConvertVideo.listViewVideoFiles.SelectedItems.Count;
                     int iFIndex = mainWindow.ucConvertVideo.listViewVideoFiles.Items.IndexOf(mainWindow.ucConvertVideo.listViewVideoFiles.SelectedItems[0]);
 
                     VideoFileListData.VideoFileListItem item = mainWindow.ucConvertVideo.listViewVideoFiles.Items[iFIndex] as VideoFileListData.VideoFileListItem;
@@ -139,7 +135,6 @@ namespace iCon
                     {
                         return;
                     }
-                    int iSelectedCount = mainWindow.ucConvertVideo.listViewVideoDVD.SelectedItems.Count;
                     int iFIndex = mainWindow.ucConvertVideo.listViewVideoDVD.Items.IndexOf(mainWindow.ucConvertVideo.listViewVideoDVD.SelectedItems[0]);
 
                     VideoDVDListData.VideoDVDListItem item = mainWindow.ucConvertVideo.listViewVideoDVD.Items[iFIndex] as VideoDVDListData.VideoDVDListItem;
@@ -321,7 +316,6 @@ namespace iCon
                 try
                 {
                     // load jpg to the cover cache folder
-                    string systemAppDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
                     // g_sCoverPath is joined without a separator, so it must end in one.
                     // GetRandomFileName already carries an extension, which gives names like
                     // "k3x9q2ab.d4f.jpg".
