@@ -58,13 +58,13 @@ namespace iCon
             // ratio may change.
             if (m_bKeepSize || m_bStretch)
             {
-                Bitmap orgBitmap = new Bitmap(m_nWidth, m_nHeight);
-                using (Graphics orggr = Graphics.FromImage(orgBitmap))
+                Bitmap bmp = new Bitmap(m_nWidth, m_nHeight);
+                using (Graphics gr = Graphics.FromImage(bmp))
                 {
-                    orggr.DrawImage(orgImage, new Rectangle(0, 0, m_nWidth, m_nHeight));
+                    gr.DrawImage(orgImage, new Rectangle(0, 0, m_nWidth, m_nHeight));
                 }
-                orgBitmap.Save(m_sTargetPath, m_format);
-                orgBitmap.Dispose();
+                bmp.Save(m_sTargetPath, m_format);
+                bmp.Dispose();
             }
             else
             {
