@@ -80,8 +80,8 @@ namespace iCon
             stdUserFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
             // Reads only the last character to decide whether to append a backslash. Output names
             // are concatenated directly onto this folder.
-            string sPicturesPath = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
-            if (sPicturesPath == "\\")
+            string sLastChar = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
+            if (sLastChar == "\\")
             {
                 stdUserFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
             }
