@@ -1093,11 +1093,11 @@ namespace iCon
                 PhotoFileListData.PhotoFileListItem tempConvItem = (listViewPhoto.ItemsSource as System.Collections.ObjectModel.ObservableCollection<PhotoFileListData.PhotoFileListItem>)[iCurConvertIndex];
 
                 // create outputfile
-                string sOutputFileName;
+                string sOutputExtension;
                 // The combo text doubles as the file extension, so "PNG" produces "name.png". The
                 // output path relies on TextboxConvertPath ending in a backslash.
-                sOutputFileName = comboFormat.Text;
-                String strOutputFile = TextboxConvertPath.Text + tempConvItem.FileName + @"." + sOutputFileName.ToLower();
+                sOutputExtension = comboFormat.Text;
+                String strOutputFile = TextboxConvertPath.Text + tempConvItem.FileName + @"." + sOutputExtension.ToLower();
 
                 // get output res
                 string sOutputRes = (String)resolutionArray[iSetComboResolution];
