@@ -1242,15 +1242,15 @@ namespace iCon
             // Start minus now, so this span is negative while time runs forward. The sign is
             // flipped again below.
             TimeSpan tsDifference = dtConStartTime - dtConCurTime;
-            double fSecRemaining = tsDifference.TotalSeconds;
+            double fSecElapsed = tsDifference.TotalSeconds;
             double iOverallProgress = (progConvertAll.Value / iSelectedAll);
             // Skipped at zero progress to avoid dividing by zero.
             if (iOverallProgress > 0)
             {
                 // Scales elapsed time by the remaining share. After 30 seconds at 25%: -30/25*75 =
                 // -90, which turns into 90 seconds and shows as 00:01:30.
-                double fMinRemaining = fSecRemaining / iOverallProgress * (100.0 - iOverallProgress);
-                int iSecRemaining = (int)(fMinRemaining * (-1));
+                double fSecRemaining = fSecElapsed / iOverallProgress * (100.0 - iOverallProgress);
+                int iSecRemaining = (int)(fSecRemaining * (-1));
                 int iMinRemaining = iSecRemaining / 60;
                 iSecRemaining = iSecRemaining % 60;
                 int iHourRemaining = iMinRemaining / 60;
