@@ -1275,10 +1275,10 @@ namespace iCon
                     // image load / save
                     try
                     {
-                        EVPLImageFileFormat dummy;
-                        // The detected format is kept in dummy so the file is saved back in the
-                        // same format.
-                        oImgImage.LoadFromFile(sCurConvertPath, out dummy);
+                        EVPLImageFileFormat loadedFormat;
+                        // The detected format is kept in loadedFormat so the file is saved back
+                        // in the same format.
+                        oImgImage.LoadFromFile(sCurConvertPath, out loadedFormat);
 
                         // transform auto color to natural color correction
                         uint natural_contrast = 16;
@@ -1293,7 +1293,7 @@ namespace iCon
                         oImgEnhancer.SetParams((uint)this.iSetOptimizeValue, natural_contrast | natural_colorcorrection, 0, 0, 0, 0);
                         oImgEnhancer.Process(oImgImage);
                         uint quality = 100;
-                        oImgImage.SaveToFile(sCurConvertPath, dummy, quality);
+                        oImgImage.SaveToFile(sCurConvertPath, loadedFormat, quality);
                     }
                     catch { }
                 }
