@@ -1219,9 +1219,8 @@ namespace iCon
             xmlDoc.Load(sExecPath);
             XmlElement iCon = xmlDoc.DocumentElement;
             String sOutputPath = outputfile.Remove(0, (outputfile.LastIndexOf("\\") + 1));
-            int iCurFile = iSelectedCur;
 
-            txtInfoFile.Text = iCurFile + " / " + iSelectedAll + ", " + sOutputPath;
+            txtInfoFile.Text = iSelectedCur + " / " + iSelectedAll + ", " + sOutputPath;
 
 
             txtInfoFormat.Text = comboFormat.Text;
