@@ -1142,17 +1142,16 @@ namespace iCon
                         break;
                 }
 
-                bool bFixWidth_FitResToAcHeight = false;
-                bool bFixHeight_FitResToAcWidth = false;
-                bool bCut = false;
+                bool bKeepSize = false;
                 bool bStretch = false;
+                bool bCut = false;
+                bool bFill = false;
 
-                // Only the first mode flag that is set is used, in the order BlackBorder,
-                // CutBorder, StretchBorder. BlackBorder maps to the bStretch argument and
-                // StretchBorder to bFixHeight_FitResToAcWidth.
+                // Only the first mode flag that is set is used, in the order BlackBorder (bFill),
+                // CutBorder (bCut), StretchBorder (bStretch).
                 if (this.iSetBlackBorder == 1)
                 {
-                    bStretch = true;
+                    bFill = true;
                 }
                 else if (this.iSetCutBorder == 1)
                 {
@@ -1160,11 +1159,11 @@ namespace iCon
                 }
                 else if (this.iSetStretchBorder == 1)
                 {
-                    bFixHeight_FitResToAcWidth = true;
+                    bStretch = true;
                 }
 
-                // bFixWidth_FitResToAcHeight is always false here.
-                PicConverter tempPicConvert = new PicConverter(this, tempConvItem.FileLink, strOutputFile, iOutputWidth, iOutputHeight, outputFormat, this.m_nPseudoProgress, bFixWidth_FitResToAcHeight, bStretch, bCut, bFixHeight_FitResToAcWidth);
+                // bKeepSize is always false here.
+                PicConverter tempPicConvert = new PicConverter(this, tempConvItem.FileLink, strOutputFile, iOutputWidth, iOutputHeight, outputFormat, this.m_nPseudoProgress, bKeepSize, bFill, bCut, bStretch);
                 tempPicConvert.convertFile();
             }
             else
