@@ -80,8 +80,8 @@ namespace iCon
             stdUserFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
             // Reads only the last character to decide whether to append a backslash. Output names
             // are concatenated directly onto this folder.
-            string sPicturesPath = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
-            if (sPicturesPath == "\\")
+            string sLastChar = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
+            if (sLastChar == "\\")
             {
                 stdUserFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
             }
@@ -1093,11 +1093,11 @@ namespace iCon
                 PhotoFileListData.PhotoFileListItem tempConvItem = (listViewPhoto.ItemsSource as System.Collections.ObjectModel.ObservableCollection<PhotoFileListData.PhotoFileListItem>)[iCurConvertIndex];
 
                 // create outputfile
-                string sOutputFileName;
+                string sOutputExtension;
                 // The combo text doubles as the file extension, so "PNG" produces "name.png". The
                 // output path relies on TextboxConvertPath ending in a backslash.
-                sOutputFileName = comboFormat.Text;
-                String strOutputFile = TextboxConvertPath.Text + tempConvItem.FileName + @"." + sOutputFileName.ToLower();
+                sOutputExtension = comboFormat.Text;
+                String strOutputFile = TextboxConvertPath.Text + tempConvItem.FileName + @"." + sOutputExtension.ToLower();
 
                 // get output res
                 string sOutputRes = (String)resolutionArray[iSetComboResolution];
@@ -1142,17 +1142,16 @@ namespace iCon
                         break;
                 }
 
-                bool bFixWidth_FitResToAcHeight = false;
-                bool bFixHeight_FitResToAcWidth = false;
-                bool bCut = false;
+                bool bKeepSize = false;
                 bool bStretch = false;
+                bool bCut = false;
+                bool bFill = false;
 
-                // Only the first mode flag that is set is used, in the order BlackBorder,
-                // CutBorder, StretchBorder. BlackBorder maps to the bStretch argument and
-                // StretchBorder to bFixHeight_FitResToAcWidth.
+                // Only the first mode flag that is set is used, in the order BlackBorder (bFill),
+                // CutBorder (bCut), StretchBorder (bStretch).
                 if (this.iSetBlackBorder == 1)
                 {
-                    bStretch = true;
+                    bFill = true;
                 }
                 else if (this.iSetCutBorder == 1)
                 {
@@ -1160,11 +1159,11 @@ namespace iCon
                 }
                 else if (this.iSetStretchBorder == 1)
                 {
-                    bFixHeight_FitResToAcWidth = true;
+                    bStretch = true;
                 }
 
-                // bFixWidth_FitResToAcHeight is always false here.
-                PicConverter tempPicConvert = new PicConverter(this, tempConvItem.FileLink, strOutputFile, iOutputWidth, iOutputHeight, outputFormat, this.m_nPseudoProgress, bFixWidth_FitResToAcHeight, bStretch, bCut, bFixHeight_FitResToAcWidth);
+                // bKeepSize is always false here.
+                PicConverter tempPicConvert = new PicConverter(this, tempConvItem.FileLink, strOutputFile, iOutputWidth, iOutputHeight, outputFormat, this.m_nPseudoProgress, bKeepSize, bFill, bCut, bStretch);
                 tempPicConvert.convertFile();
             }
             else
@@ -1219,9 +1218,8 @@ namespace iCon
             xmlDoc.Load(sExecPath);
             XmlElement iCon = xmlDoc.DocumentElement;
             String sOutputPath = outputfile.Remove(0, (outputfile.LastIndexOf("\\") + 1));
-            int iCurFile = iSelectedCur;
 
-            txtInfoFile.Text = iCurFile + " / " + iSelectedAll + ", " + sOutputPath;
+            txtInfoFile.Text = iSelectedCur + " / " + iSelectedAll + ", " + sOutputPath;
 
 
             txtInfoFormat.Text = comboFormat.Text;
@@ -1242,15 +1240,15 @@ namespace iCon
             // Start minus now, so this span is negative while time runs forward. The sign is
             // flipped again below.
             TimeSpan tsDifference = dtConStartTime - dtConCurTime;
-            double fSecRemaining = tsDifference.TotalSeconds;
+            double fSecElapsed = tsDifference.TotalSeconds;
             double iOverallProgress = (progConvertAll.Value / iSelectedAll);
             // Skipped at zero progress to avoid dividing by zero.
             if (iOverallProgress > 0)
             {
                 // Scales elapsed time by the remaining share. After 30 seconds at 25%: -30/25*75 =
                 // -90, which turns into 90 seconds and shows as 00:01:30.
-                double fMinRemaining = fSecRemaining / iOverallProgress * (100.0 - iOverallProgress);
-                int iSecRemaining = (int)(fMinRemaining * (-1));
+                double fSecRemaining = fSecElapsed / iOverallProgress * (100.0 - iOverallProgress);
+                int iSecRemaining = (int)(fSecRemaining * (-1));
                 int iMinRemaining = iSecRemaining / 60;
                 iSecRemaining = iSecRemaining % 60;
                 int iHourRemaining = iMinRemaining / 60;
@@ -1275,10 +1273,10 @@ namespace iCon
                     // image load / save
                     try
                     {
-                        EVPLImageFileFormat dummy;
-                        // The detected format is kept in dummy so the file is saved back in the
-                        // same format.
-                        oImgImage.LoadFromFile(sCurConvertPath, out dummy);
+                        EVPLImageFileFormat loadedFormat;
+                        // The detected format is kept in loadedFormat so the file is saved back
+                        // in the same format.
+                        oImgImage.LoadFromFile(sCurConvertPath, out loadedFormat);
 
                         // transform auto color to natural color correction
                         uint natural_contrast = 16;
@@ -1293,7 +1291,7 @@ namespace iCon
                         oImgEnhancer.SetParams((uint)this.iSetOptimizeValue, natural_contrast | natural_colorcorrection, 0, 0, 0, 0);
                         oImgEnhancer.Process(oImgImage);
                         uint quality = 100;
-                        oImgImage.SaveToFile(sCurConvertPath, dummy, quality);
+                        oImgImage.SaveToFile(sCurConvertPath, loadedFormat, quality);
                     }
                     catch { }
                 }
