@@ -178,44 +178,31 @@ namespace iCon
                 this.ComboBoxHDSearch.SelectedIndex = (int)pKey.GetValue("SearchHD");
 
                 // Read portal infos
-                int i = (int)pKey.GetValue("youtube");
-                this.CheckboxYouTube.IsChecked = IntToBool(i);
+                this.CheckboxYouTube.IsChecked = IntToBool((int)pKey.GetValue("youtube"));
 
-                int d = (int)pKey.GetValue("myvideo");
-                this.CheckboxMyVideo.IsChecked = IntToBool(d);
+                this.CheckboxMyVideo.IsChecked = IntToBool((int)pKey.GetValue("myvideo"));
 
-                int e = (int)pKey.GetValue("clipfish");
-                this.CheckboxClipFish.IsChecked = IntToBool(e);
+                this.CheckboxClipFish.IsChecked = IntToBool((int)pKey.GetValue("clipfish"));
 
-                int l = (int)pKey.GetValue("google");
-                this.CheckboxGoogleVideo.IsChecked = IntToBool(l);
+                this.CheckboxGoogleVideo.IsChecked = IntToBool((int)pKey.GetValue("google"));
 
-                int g = (int)pKey.GetValue("dailymotion");
-                this.CheckboxDailymotion.IsChecked = IntToBool(g);
+                this.CheckboxDailymotion.IsChecked = IntToBool((int)pKey.GetValue("dailymotion"));
 
-                int f = (int)pKey.GetValue("ifilm");
-                this.CheckboxIFILM.IsChecked = IntToBool(f);
+                this.CheckboxIFILM.IsChecked = IntToBool((int)pKey.GetValue("ifilm"));
 
-                int j = (int)pKey.GetValue("bliptv");
-                this.CheckboxBlipTV.IsChecked = IntToBool(j);
+                this.CheckboxBlipTV.IsChecked = IntToBool((int)pKey.GetValue("bliptv"));
 
-                int h = (int)pKey.GetValue("sevenload");
-                this.CheckboxSevenLoad.IsChecked = IntToBool(h);
+                this.CheckboxSevenLoad.IsChecked = IntToBool((int)pKey.GetValue("sevenload"));
 
-                int k = (int)pKey.GetValue("yahoo");
-                this.CheckboxYahoo.IsChecked = IntToBool(k);
+                this.CheckboxYahoo.IsChecked = IntToBool((int)pKey.GetValue("yahoo"));
 
-                int n = (int)pKey.GetValue("metacafe");
-                this.CheckboxMetacafe.IsChecked = IntToBool(n);
+                this.CheckboxMetacafe.IsChecked = IntToBool((int)pKey.GetValue("metacafe"));
 
-                int m = (int)pKey.GetValue("myspace");
-                this.CheckboxMySpace.IsChecked = IntToBool(m);
+                this.CheckboxMySpace.IsChecked = IntToBool((int)pKey.GetValue("myspace"));
 
-                int o = (int)pKey.GetValue("nico");
-                this.CheckboxNico.IsChecked = IntToBool(o);
+                this.CheckboxNico.IsChecked = IntToBool((int)pKey.GetValue("nico"));
 
-                int mt = (int)pKey.GetValue("mt");
-                this.CheckboxMT.IsChecked = IntToBool(mt);
+                this.CheckboxMT.IsChecked = IntToBool((int)pKey.GetValue("mt"));
                 pKey.Close();
             }
             catch
