@@ -291,7 +291,7 @@ namespace iCon
             {
                 try
                 {
-                    ThumbContainer.UserControl1 canvas1 = (ThumbContainer.UserControl1)this.SearchResultList.Items[i];
+                    ThumbContainer.UserControl1 thumbContainer = (ThumbContainer.UserControl1)this.SearchResultList.Items[i];
                     iCount++;
                 }
 
@@ -315,7 +315,7 @@ namespace iCon
                 // exception flow
                 try
                 {
-                    ThumbContainer.UserControl1 canvas1 = (ThumbContainer.UserControl1)this.SearchResultList.Items[i];
+                    ThumbContainer.UserControl1 thumbContainer = (ThumbContainer.UserControl1)this.SearchResultList.Items[i];
                     this.SearchResultList.SelectedIndex = i;
                 }
 
