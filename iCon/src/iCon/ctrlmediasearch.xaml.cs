@@ -1419,11 +1419,11 @@ namespace iCon
             }
 
             // Encode stream url
-            string keyEncoded = this.vsites2PlayerUrl;
+            string strEncodedStreamUrl = this.vsites2PlayerUrl;
             // The stream URL is passed as a single query value, so its own '&', '?' and '='
             // characters have to be percent-encoded, for example "a?b=1" becomes "a%3fb%3d1".
-            keyEncoded = System.Web.HttpUtility.UrlEncode(keyEncoded, System.Text.Encoding.ASCII);
-            string strRawUrl = strPlayerUrl + keyEncoded;
+            strEncodedStreamUrl = System.Web.HttpUtility.UrlEncode(strEncodedStreamUrl, System.Text.Encoding.ASCII);
+            string strRawUrl = strPlayerUrl + strEncodedStreamUrl;
 
             // Play embedded URL
             try
