@@ -1419,10 +1419,9 @@ namespace iCon
             }
 
             // Encode stream url
-            string strEncodedStreamUrl = this.vsites2PlayerUrl;
             // The stream URL is passed as a single query value, so its own '&', '?' and '='
             // characters have to be percent-encoded, for example "a?b=1" becomes "a%3fb%3d1".
-            strEncodedStreamUrl = System.Web.HttpUtility.UrlEncode(strEncodedStreamUrl, System.Text.Encoding.ASCII);
+            string strEncodedStreamUrl = System.Web.HttpUtility.UrlEncode(this.vsites2PlayerUrl, System.Text.Encoding.ASCII);
             string strRawUrl = strPlayerUrl + strEncodedStreamUrl;
 
             // Play embedded URL
