@@ -79,14 +79,14 @@ namespace iCon
             METACAFE,
             MYSPACE,
             VIMEO,
-            /// <summary>
-            /// The portal checkboxes are processed one per round, in a fixed order; each round
-            /// reuses the single shared worker, so only one search is in flight at a time.
-            /// </summary>
             NICO,
             MT,
         };
 
+        /// <summary>
+        /// The portal checkboxes are processed one per round, in a fixed order; each round
+        /// reuses the single shared worker, so only one search is in flight at a time.
+        /// </summary>
         ePORTAL_TYPE ePortal = ePORTAL_TYPE.NONE;
 
         // Portaltype - Specific VideoSearch
