@@ -79,14 +79,14 @@ namespace iCon
             METACAFE,
             MYSPACE,
             VIMEO,
-            /// <summary>
-            /// The portal checkboxes are processed one per round, in a fixed order; each round
-            /// reuses the single shared worker, so only one search is in flight at a time.
-            /// </summary>
             NICO,
             MT,
         };
 
+        /// <summary>
+        /// The portal checkboxes are processed one per round, in a fixed order; each round
+        /// reuses the single shared worker, so only one search is in flight at a time.
+        /// </summary>
         ePORTAL_TYPE ePortal = ePORTAL_TYPE.NONE;
 
         // Portaltype - Specific VideoSearch
@@ -178,44 +178,31 @@ namespace iCon
                 this.ComboBoxHDSearch.SelectedIndex = (int)pKey.GetValue("SearchHD");
 
                 // Read portal infos
-                int i = (int)pKey.GetValue("youtube");
-                this.CheckboxYouTube.IsChecked = IntToBool(i);
+                this.CheckboxYouTube.IsChecked = IntToBool((int)pKey.GetValue("youtube"));
 
-                int d = (int)pKey.GetValue("myvideo");
-                this.CheckboxMyVideo.IsChecked = IntToBool(d);
+                this.CheckboxMyVideo.IsChecked = IntToBool((int)pKey.GetValue("myvideo"));
 
-                int e = (int)pKey.GetValue("clipfish");
-                this.CheckboxClipFish.IsChecked = IntToBool(e);
+                this.CheckboxClipFish.IsChecked = IntToBool((int)pKey.GetValue("clipfish"));
 
-                int l = (int)pKey.GetValue("google");
-                this.CheckboxGoogleVideo.IsChecked = IntToBool(l);
+                this.CheckboxGoogleVideo.IsChecked = IntToBool((int)pKey.GetValue("google"));
 
-                int g = (int)pKey.GetValue("dailymotion");
-                this.CheckboxDailymotion.IsChecked = IntToBool(g);
+                this.CheckboxDailymotion.IsChecked = IntToBool((int)pKey.GetValue("dailymotion"));
 
-                int f = (int)pKey.GetValue("ifilm");
-                this.CheckboxIFILM.IsChecked = IntToBool(f);
+                this.CheckboxIFILM.IsChecked = IntToBool((int)pKey.GetValue("ifilm"));
 
-                int j = (int)pKey.GetValue("bliptv");
-                this.CheckboxBlipTV.IsChecked = IntToBool(j);
+                this.CheckboxBlipTV.IsChecked = IntToBool((int)pKey.GetValue("bliptv"));
 
-                int h = (int)pKey.GetValue("sevenload");
-                this.CheckboxSevenLoad.IsChecked = IntToBool(h);
+                this.CheckboxSevenLoad.IsChecked = IntToBool((int)pKey.GetValue("sevenload"));
 
-                int k = (int)pKey.GetValue("yahoo");
-                this.CheckboxYahoo.IsChecked = IntToBool(k);
+                this.CheckboxYahoo.IsChecked = IntToBool((int)pKey.GetValue("yahoo"));
 
-                int n = (int)pKey.GetValue("metacafe");
-                this.CheckboxMetacafe.IsChecked = IntToBool(n);
+                this.CheckboxMetacafe.IsChecked = IntToBool((int)pKey.GetValue("metacafe"));
 
-                int m = (int)pKey.GetValue("myspace");
-                this.CheckboxMySpace.IsChecked = IntToBool(m);
+                this.CheckboxMySpace.IsChecked = IntToBool((int)pKey.GetValue("myspace"));
 
-                int o = (int)pKey.GetValue("nico");
-                this.CheckboxNico.IsChecked = IntToBool(o);
+                this.CheckboxNico.IsChecked = IntToBool((int)pKey.GetValue("nico"));
 
-                int mt = (int)pKey.GetValue("mt");
-                this.CheckboxMT.IsChecked = IntToBool(mt);
+                this.CheckboxMT.IsChecked = IntToBool((int)pKey.GetValue("mt"));
                 pKey.Close();
             }
             catch
@@ -304,7 +291,7 @@ namespace iCon
             {
                 try
                 {
-                    ThumbContainer.UserControl1 canvas1 = (ThumbContainer.UserControl1)this.SearchResultList.Items[i];
+                    ThumbContainer.UserControl1 thumbContainer = (ThumbContainer.UserControl1)this.SearchResultList.Items[i];
                     iCount++;
                 }
 
@@ -328,7 +315,7 @@ namespace iCon
                 // exception flow
                 try
                 {
-                    ThumbContainer.UserControl1 canvas1 = (ThumbContainer.UserControl1)this.SearchResultList.Items[i];
+                    ThumbContainer.UserControl1 thumbContainer = (ThumbContainer.UserControl1)this.SearchResultList.Items[i];
                     this.SearchResultList.SelectedIndex = i;
                 }
 
@@ -1432,11 +1419,10 @@ namespace iCon
             }
 
             // Encode stream url
-            string keyEncoded = this.vsites2PlayerUrl;
             // The stream URL is passed as a single query value, so its own '&', '?' and '='
             // characters have to be percent-encoded, for example "a?b=1" becomes "a%3fb%3d1".
-            keyEncoded = System.Web.HttpUtility.UrlEncode(keyEncoded, System.Text.Encoding.ASCII);
-            string strRawUrl = strPlayerUrl + keyEncoded;
+            string strEncodedStreamUrl = System.Web.HttpUtility.UrlEncode(this.vsites2PlayerUrl, System.Text.Encoding.ASCII);
+            string strRawUrl = strPlayerUrl + strEncodedStreamUrl;
 
             // Play embedded URL
             try
