@@ -121,11 +121,11 @@ namespace iCon
             lvSoftwareHeader.Header = nodeAttributeRet.Value;
 
             // mouse events for on playlist item
-            listViewPhoto.AddHandler(ListViewItem.MouseLeftButtonUpEvent, new MouseButtonEventHandler(listItem_MouseDown));
+            listViewPhoto.AddHandler(ListViewItem.MouseLeftButtonUpEvent, new MouseButtonEventHandler(listItem_MouseLeftButtonUp));
             // The preview event tunnels first and clears the flag. Only a release that also
             // reaches a row sets it again, so double-clicks on headers or scrollbars do not start
             // the slideshow.
-            listViewPhoto.AddHandler(ListViewItem.PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler(listScroll_MouseDown));
+            listViewPhoto.AddHandler(ListViewItem.PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler(listScroll_PreviewMouseLeftButtonUp));
         }
 
         public void InitControl()
@@ -954,13 +954,13 @@ namespace iCon
         }
         // LIST METHODS - END //
 
-        private void listItem_MouseDown(object sender, MouseButtonEventArgs e)
+        private void listItem_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             bItemClick = true;
             PlayerButtonCheck();
         }
 
-        private void listScroll_MouseDown(object sender, MouseButtonEventArgs e)
+        private void listScroll_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             bItemClick = false;
         }

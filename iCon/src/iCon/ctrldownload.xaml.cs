@@ -103,8 +103,8 @@ namespace iCon
             lvHeaderStatus.Header = node1.Value;
 
             // add a event
-            listViewDownload.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(this.listItem_MouseDown));
-            listViewDownload.AddHandler(UIElement.PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler(this.listScroll_MouseDown));
+            listViewDownload.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(this.listItem_MouseLeftButtonUp));
+            listViewDownload.AddHandler(UIElement.PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler(this.listScroll_PreviewMouseLeftButtonUp));
         }
 
         /// <summary>
@@ -895,7 +895,8 @@ namespace iCon
 
                 (listViewDownload.ItemsSource as ObservableCollection<DownloadData.FlashVideo>).Remove(pCurReadyItem);
 
-                CollectionViewSource.GetDefaultView(listViewDownload.ItemsSource).Refresh();
+                var view = CollectionViewSource.GetDefaultView(listViewDownload.ItemsSource);
+                view.Refresh();
             }
             // Moves the selection to the top row so keyboard deletes can continue; on an empty
             // list this gives no selection.
@@ -1052,16 +1053,17 @@ namespace iCon
         private void Sort(string sortBy, ListSortDirection direction)
         {
             listViewDownload.Items.SortDescriptions.Clear();
-            listViewDownload.Items.SortDescriptions.Add(new SortDescription(sortBy, direction));
+            SortDescription sd = new SortDescription(sortBy, direction);
+            listViewDownload.Items.SortDescriptions.Add(sd);
             listViewDownload.Items.Refresh();
         }
 
-        private void listItem_MouseDown(object sender, MouseButtonEventArgs e)
+        private void listItem_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             bItemClick = true;
         }
 
-        private void listScroll_MouseDown(object sender, MouseButtonEventArgs e)
+        private void listScroll_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             bItemClick = false;
         }

@@ -128,10 +128,10 @@ namespace iCon
 
             // AddHandler is used instead of a XAML event so that the bubbling MouseLeftButtonUp is
             // seen even when the ListBox items mark it as handled.
-            this.SearchResultList.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(listItem_MouseDown), true);
+            this.SearchResultList.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(listItem_MouseLeftButtonUp), true);
             // The preview runs before the bubbling handler above, so bItemClick ends up true only
             // when the bubbling handler finds the release on a list item.
-            this.SearchResultList.AddHandler(PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler(listScroll_MouseDown));
+            this.SearchResultList.AddHandler(PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler(listScroll_PreviewMouseLeftButtonUp));
         }
 
 
@@ -1171,12 +1171,12 @@ namespace iCon
             this.ParseVideoSites();
         }
 
-        private void listItem_MouseDown(object sender, MouseButtonEventArgs e)
+        private void listItem_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             this.bItemClick = ItemsControl.ContainerFromElement(SearchResultList, e.OriginalSource as DependencyObject) != null;
         }
 
-        private void listScroll_MouseDown(object sender, MouseButtonEventArgs e)
+        private void listScroll_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             this.bItemClick = false;
         }
