@@ -64,8 +64,8 @@ namespace iCon
 
             // output folder, with the trailing backslash that the encoder appends file names to
             stdUserFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
-            string sMusicPath = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
-            if (sMusicPath != "\\")
+            string sLastChar = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
+            if (sLastChar != "\\")
             {
                 stdUserFolder = stdUserFolder + @"\";
             }
